@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+public class EditorFieldBlock : EditorFieldPos
+{
+    public Block block;
+}

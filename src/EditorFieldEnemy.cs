@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class EditorFieldEnemy : EditorFieldPos
+{
+    public EnemyID id;
+    public Direction dir;
+}

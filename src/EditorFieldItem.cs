@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+public class EditorFieldItem : EditorFieldPos
+{
+    public Item item;
+}
