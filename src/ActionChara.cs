@@ -398,7 +398,7 @@ public abstract class ActionChara : QuarterObject, IQuarterMovable
 	}
 
 	protected IEnumerator CallAnimation(string message, MessageType type,
-		bool is_first, float sec, bool auto_close, CharaAction? pose)
+		bool is_first, float sec = 0, bool auto_close = true, CharaAction? pose = null)
 	{
 		var speaker = gameObject.GetComponent<Speaker>();
 		if(speaker == null) { yield break; }
@@ -448,7 +448,7 @@ public abstract class ActionChara : QuarterObject, IQuarterMovable
 		AnimatorBody.Action(act0);
 	}
 
-	public IEnumerator VibrateAnimation(int loop_count, int oneloop_frame)
+	public IEnumerator VibrateAnimation(int loop_count = 1, int oneloop_frame = 14)
 	{
 		float v = 0;
 		var body = AnimatorBody;
@@ -464,7 +464,7 @@ public abstract class ActionChara : QuarterObject, IQuarterMovable
 		body.transform.localPosition = org;
 	}
 
-	public IEnumerator FadeAnimation(Direction? dir, bool isFadeIn, bool immediate)
+	public IEnumerator FadeAnimation(Direction? dir = null, bool isFadeIn = false, bool immediate = false)
 	{
 		AnimatorBody.Action(CharaAction.walk);
 
@@ -483,7 +483,7 @@ public abstract class ActionChara : QuarterObject, IQuarterMovable
 		}
 	}
 
-	public void Slide(Direction dir, float length)
+	public void Slide(Direction dir, float length = 0.15f)
 	{
 		var all_parts = GetComponentsInChildren<SpriteParts>(true);
 		foreach(var parts in all_parts) {

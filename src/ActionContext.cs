@@ -31,7 +31,7 @@ public class ActionContext {
     public TileContext front;
 
 
-    public ActionContext(ThinkingChara actor, Direction? dir, JudgeParam param)
+    public ActionContext(ThinkingChara actor, Direction? dir, JudgeParam param = null)
     {
         this.posQ = new Vector3Int(actor.R, actor.C, actor.H);
         // Uses the actor's facing unless an explicit direction is passed, which lets a command be
@@ -120,12 +120,19 @@ public struct ActionCommandCondition
     public readonly bool? playerOnly;
     public readonly Physical? physical;
     public readonly Front? front;
+    public readonly bool? determined;
+    public readonly bool? canLift;
+    public readonly bool? isUser;
 
-    public ActionCommandCondition(bool? playerOnly = null, Physical? physical = null, Front? front = null)
+    public ActionCommandCondition(bool? playerOnly = null, Physical? physical = null, Front? front = null,
+        bool? determined = null, bool? canLift = null, bool? isUser = null)
     {
         this.playerOnly = playerOnly;
         this.physical = physical;
         this.front = front;
+        this.determined = determined;
+        this.canLift = canLift;
+        this.isUser = isUser;
     }
 
     public bool CanDo(ThinkingChara actor, ActionContext context)
@@ -133,6 +140,11 @@ public struct ActionCommandCondition
         // When playerOnly is set it must match exactly: true allows only players, false allows
         // only non-players.
         if (this.playerOnly != null && (actor is PlayerChara) != this.playerOnly) { return false; }
+        // determined: not while drunk (confused). canLift: also while carried; others are not.
+        // isUser: only the character driven by the user's input.
+        if (this.determined == true && actor.IsDrunk) { return false; }
+        if (this.canLift != true && actor.IsLifted()) { return false; }
+        if (this.isUser == true && !actor.GetComponent<InputBrain>()) { return false; }
 
         if (!this.CheckPhysicalCondition(actor, context)) { return false; }
         if (!this.CheckFrontCondition(actor, context)) { return false; }

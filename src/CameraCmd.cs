@@ -25,7 +25,7 @@ class CameraPositionCmd : CameraCmd, ISyncableEvent {
 
     public override IEnumerator Execute() {
         // A speed of null makes the camera jump to the target rather than pan.
-        cam.SetTarget(FriendsApp.ToXYZ(r, c, h), speed: null);
+        cam.SetTarget(FriendsApp.ToXYZ(r, c, h), panSpeed: null);
         return null;
     }
 }

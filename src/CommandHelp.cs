@@ -78,7 +78,7 @@ public class CommandHelp : MonoBehaviour
 
     public void RefreshBindKey(FriendsInputConfigure.Type type)
     {
-        if (type == FriendsInputConfigure.Type.PC)
+        if (type == FriendsInputConfigure.Type.Keyboard)
             key.text = FriendsInput.config.KeyShortName(button);
         else
             key.text = FriendsInput.config.PadShortName(button);

@@ -141,9 +141,9 @@ public class ThrowParabolicCommand : SingletonBehaviour<ThrowParabolicCommand>, 
 
                     var throwItem = ThrowStraightCommand.Instance.PopThrowItem(actor, context.item, false);
                     throwItem.SetPosQ(
-                        x: context.posQ.x + DirectionExt.R(context.dir) * 0.2f,
-                        y: context.posQ.y + DirectionExt.C(context.dir) * 0.2f,
-                        z: context.posQ.z + 1);
+                        r: context.posQ.x + DirectionExt.R(context.dir) * 0.2f,
+                        c: context.posQ.y + DirectionExt.C(context.dir) * 0.2f,
+                        h: context.posQ.z + 1);
                     // The item is added to the mutex, so UnlockAndWait below does not return until
                     // the flight has finished.
                     mutex.Add(throwItem);
@@ -229,9 +229,9 @@ public class ThrowAwayCommand : SingletonBehaviour<ThrowAwayCommand>, IActionCom
 
                     var throwItem = ThrowStraightCommand.Instance.PopThrowItem(actor, context.item, true);
                     throwItem.SetPosQ(
-                        x: context.posQ.x + DirectionExt.R(context.dir) * rate,
-                        y: context.posQ.y + DirectionExt.C(context.dir) * rate,
-                        z: h0);
+                        r: context.posQ.x + DirectionExt.R(context.dir) * rate,
+                        c: context.posQ.y + DirectionExt.C(context.dir) * rate,
+                        h: h0);
                     mutex.Add(throwItem);
                     actor.ActionCoroutine(DungeonEngine.throwing.FallItem(throwItem, 1f, context.dir, actor));
                 }
@@ -283,7 +283,7 @@ public class EquipOnCommand : SingletonBehaviour<EquipOnCommand>, IActionCommand
     public IEnumerator Fire(ThinkingChara actor, ActionContext context)
     {
         var player = actor as PlayerChara;
-        if (context.itemOwner == ActionContext.ItemOwner.main)
+        if (context.itemOwner == ActionContext.ItemOwner.myself)
         {
             return EquipOn(actor, player, context.item);
         }
@@ -373,7 +373,7 @@ public class EquipOffCommand : SingletonBehaviour<EquipOffCommand>, IActionComma
     public IEnumerator Fire(ThinkingChara actor, ActionContext context)
     {
         var partner = actor as PlayerChara;
-        if (context.itemOwner == ActionContext.ItemOwner.main)
+        if (context.itemOwner == ActionContext.ItemOwner.myself)
         {
             return EquipOff(actor, partner, context.item);
         }
@@ -918,7 +918,7 @@ public class SwapPartnerCommand : SingletonBehaviour<SwapPartnerCommand>, IActio
         target.Ear.Listen(actor, MessageType.OnSwapPos);
 
         target.Rotate(invDir);
-        target.Action(CharaAction.stop, eventAttack: false);
+        target.Action(CharaAction.stop, skipAnimation: false);
         var r0 = actor.R;
         var c0 = actor.C;
         var r1 = target.R;
@@ -1044,7 +1044,7 @@ public class CallCommand : SingletonBehaviour<CallCommand>, IActionCommand
         if (statusParam == "anger")
         {
             // 怒りバッジ
-            player.Action(CharaAction.happy, eventAttack: false);
+            player.Action(CharaAction.happy, skipAnimation: false);
             player.Receive(new Damage(null, null, null, null, null, null) { status = CharaStatus.Wild });
             yield return new WaitForSeconds(1f);
         }

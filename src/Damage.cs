@@ -35,7 +35,7 @@ public class Damage:IIdlingObject
 	public CharaStatus? status ;
 	public bool IsStatusRepair ;
 
-	public Damage(IBattlable attacker, int? hp = null, int? hpMax = null , int? sp = null, int? spMax = null , CharaStatus? status = null)
+	public Damage(IBattlable attacker = null, int? hp = null, int? hpMax = null , int? sp = null, int? spMax = null , CharaStatus? status = null)
 	{
 		this.attacker = attacker;
 		this.hp = hp;

@@ -113,7 +113,7 @@ public static class DirectionExt
     /// wins half the time, so with mask 0b0111 DL gets 1/2 while UL and UR get 1/4 each. Mask 0
     /// gives DR.
     /// </summary>
-    public static Direction Rand(int bitMask)
+    public static Direction Rand(this int bitMask)
     {
         if ((bitMask & 0b11) > 0 &&
             ((bitMask & 0b1100) == 0 || FriendsUtil.RandBool()))
@@ -139,7 +139,7 @@ public static class DirectionExt
         action(init.Inv());
         action(init.RotInv());
     }
-    public static IEnumerable<Direction> EachDir(Direction init = Direction.DL)
+    public static IEnumerable<Direction> EachDir(this Direction init)
     {
         yield return init;
         yield return init.Rot();
@@ -165,7 +165,7 @@ public static class DirectionExt
     /// Same ring as ForEachDia, but each side runs the other way round. For DL with distance 2:
     /// (2,0), (1,-1).
     /// </summary>
-    public static IEnumerable<(Direction, int, int)> EachDia(Direction init, int distance)
+    public static IEnumerable<(Direction, int, int)> EachDia(this Direction init, int distance)
     {
         foreach (var dir in EachDir(init))
             for (var i = 0; i < distance; i++)

@@ -78,7 +78,7 @@ public static class DungeonCalculator
     /// </summary>
     private static float EvalDefableDamage(float baseDamage, IBattlable attacker, IBattlable receiver)
     {
-        var def = receiver.DEF;
+        float def = receiver.DEF;
         var defState = EvalTileBonus(receiver);
         if (defState != 0) def *= 1 + defState / 100f;
 

@@ -606,7 +606,7 @@ public class DungeonPopper
 		// Reparsed for every block, so each check counts the blocks placed before it.
 		recalcMap.Parse(DungeonEngine.ctrl, mover, goalPos.Value.Item1, goalPos.Value.Item2);
 
-		foreach (var dir in DirectionExt.EachDir())
+		foreach (var dir in DirectionExt.EachDir(Direction.DL))
 		{
 			int r0 = r + dir.R();
 			int c0 = c + dir.C();

@@ -21,7 +21,7 @@ public class EffectFactory : SingletonMonoBehaviour<EffectFactory>
 
 	public IEnumerator PopEffect(AnimationEffect effect, float r, float c, float? h = null)
 	{
-		if (effect == AnimationEffect.Puyon)
+		if (effect == AnimationEffect.Jelly)
 		{
 			DungeonEngine.se.Ring(new Vector3(r, c, h ?? DungeonEngine.ctrl.GetHeight(Mathf.RoundToInt(r), Mathf.RoundToInt(c))), "puyon");
 		}

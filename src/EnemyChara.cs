@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Charas;
-using Directions;
 
 /// <summary>
 /// Enemy character: treats only the player as hostile, fades out and drops loot when knocked down,
@@ -141,7 +139,7 @@ public class EnemyChara : ThinkingChara, ITurnEndUpdater, IBattlable {
             {
                 // When SkillLock is lifted, the lockable part of the default status is put back.
                 var status = id.DefaultStatus() & CharaStatus.LockableStatus;
-                if(status != CharaStatus.Empty)
+                if(status != CharaStatus.Health)
                 {
                     AddStatus(status, true);
                 }

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Speech.UI;
 
 /// <summary>
 /// Commands also marked ISyncableEvent must return null from Execute and do all their work there,
@@ -221,7 +220,7 @@ internal class SystemGoalBurstCmd : EventCmd
         var sg = goal.gameObject.AddComponent<SandstarGenerator>();
         // Twenty-one bursts in one frame, the first at size 1 and the rest randomly between 1 and
         // 2.
-        sg.SetParameters(new_interval:0.02f, new_pop:2, new_outofrange:0.25f, new_size:SandstarSize.Normal, new_start:FriendsUtil.RandRatio());
+        sg.SetParameters(frequency:0.02f, life:2, deviation:0.25f, size:SandstarSize.Normal, step:FriendsUtil.RandRatio());
         sg.SetClean(false);
         sg.RandomPopRate = 0.5f;
         sg.enabled = true;

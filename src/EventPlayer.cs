@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Speech.UI;
 
 /// <summary>
 /// Runs one scripted scene at a time; events is non-null only while a scene is loaded or running,

@@ -1,5 +1,4 @@
 using System;
-using TileType = Tile.Type;
 
 public class Field : UnityEngine.MonoBehaviour {
     public Tile[,] Tiles;

@@ -91,7 +91,7 @@ public static class FriendsApp
 	/// Isometric projection: row and column run diagonally on screen, each grid step moves 20 px
 	/// sideways and 10 px down; height lifts by 10 px per unit.
 	/// </summary>
-	public static Vector3 ToXYZ(float row, float column, float height, FriendsApp.ZOffsetOrder offset_order = FriendsApp.ZOffsetOrder.Unknown)
+	public static Vector3 ToXYZ(float row, float column, float height = 0, FriendsApp.ZOffsetOrder offset_order = FriendsApp.ZOffsetOrder.Unknown)
 	{
 		float x = -(row - column) * FriendsApp.unitWidth;
 		float y = (height - (row + column)) * FriendsApp.unitHalf;
@@ -104,7 +104,7 @@ public static class FriendsApp
 		return new Vector3(x, y, z);
 	}
 
-	public static Vector3 ToXYZ(Vector3 quartor, FriendsApp.ZOffsetOrder offset_order = FriendsApp.ZOffsetOrder.Unknown)
+	public static Vector3 ToXYZ(this Vector3 quartor, FriendsApp.ZOffsetOrder offset_order = FriendsApp.ZOffsetOrder.Unknown)
 	{
 		return FriendsApp.ToXYZ(quartor.x, quartor.y, quartor.z, offset_order);
 	}

@@ -280,11 +280,11 @@ class FriendsCallCmd : FriendsCmd
         // background and continues after one frame.
         if (sec == 0)
         {
-            yield return chara.EventCall(message, sec, background: false, call_pose: call_pose);
+            yield return chara.EventCall(message, sec, auto_close: false, pose: call_pose);
         }
         else
         {
-            chara.StartCoroutine(chara.EventCall(message, sec, background: true, call_pose: call_pose));
+            chara.StartCoroutine(chara.EventCall(message, sec, auto_close: true, pose: call_pose));
             yield return null;
         }
     }
@@ -381,7 +381,7 @@ class FriendsPoseEndCmd : FriendsCmd, ISyncableEvent
             return null;
         }
 
-        chara.Action(pose, endSignal: true);
+        chara.Action(pose, skipAnimation: true);
         return null;
     }
 
@@ -463,7 +463,7 @@ class FriendsGoalOutCmd : FriendsCmd, ISyncableEvent
         chara.Rotate(dir.InvV());
         chara.SetPosQ(r, c, DungeonEngine.ctrl.GetHeight(r, c));
         chara.Fade(fadeIn: true);
-        chara.Lighting(1, te: true);
+        chara.Lighting(1, inFrame: true);
         yield return chara.ActionAsync(CharaAction.up);
         chara.Rotate(dir);
         var param = new JudgeParam();

@@ -43,11 +43,12 @@ public enum TileType {
 
     LandFloor,//!< 大地の床
     LandWall,//!< 大地の壁
+    IceR, IceRG, TreasureG, Ironsand, Sapling, Bare,
     /// <summary>
-    /// Length counts the tile kinds and is not itself a tile. Ground through LandWall make 30
-    /// members, so Length equals 30 and can size per-tile arrays. New tile kinds must go before it.
+    /// Length counts the tile kinds and is not itself a tile. Ground through Bare make 36
+    /// members, so Length equals 36 and can size per-tile arrays. New tile kinds must go before it.
     /// </summary>
-    Length  //!<  30総タイル種類数
+    Length  //!<  36総タイル種類数
 }
 
 // 状態
@@ -145,6 +146,7 @@ public enum ItemID{
     EmptyBomb, //73 爆弾の形をした何か
     Warpman,//74ｗａｒｐ
     JoinOilBomb,//75 結着油
+    KingNishiki, QueenNishiki,//77
 }
 
 public enum TrapID {
@@ -160,19 +162,13 @@ public enum TrapID {
     Unequip,
     Ink,
     Downless,
+    TreasureStar,
+    ColdGroundTrap,
     /// <summary>
-    /// kCount is the number of TrapID members before it, 12 here, and is not a real trap. New traps
+    /// kCount is the number of TrapID members before it, 14 here, and is not a real trap. New traps
     /// must go before it.
     /// </summary>
     kCount,
-}
-
-/// <summary>
-/// サンドスターの大きさ
-/// </summary>
-public enum SandstarSize
-{
-    Small, Normal, Large
 }
 
 /// <summary>
@@ -214,19 +210,26 @@ public enum CharaAction {
     lifted,
     liftedSad,
     hug,
+    jump,
+    run,
+    pullKeep,
+    hideKeep,
 }
 
 // キャラの状態異常など
 [Flags]
 public enum CharaStatus : uint {
     /// <summary>
-    /// Health is 0 and means no status bits are set. Bits 0, 2, 3 and 6 are unused. The enum is
+    /// Health is 0 and means no status bits are set. Bit 0 is unused. The enum is
     /// backed by uint, so the highest shift available is 1u &lt;&lt; 31.
     /// </summary>
     Health = 0,
     StayAbove = 1u << 1,
+    Strong = 1u << 2,
+    ExpUp = 1u << 3,
     DoubleAction = 1u << 4,
     HalfAction = 1u << 5,
+    ExpDown = 1u << 6,
     Downless = 1u << 7,
     Wild = 1u << 8,
     Poison = 1u << 9,
@@ -246,6 +249,8 @@ public enum CharaStatus : uint {
     Swimmable = 1u << 23,
     HealUp = 1u << 24,
     HealDown = 1u << 25,
+    TreasureHunter = 1u << 26,
+    MatatabiMember = 1u << 27,
 
     /// <summary>
     /// Three composite masks are built from the single bits above. A bit added to the enum belongs

@@ -1,5 +1,4 @@
 using UnityEngine;
-using HeartfulKDungeon;
 
 /// ずっとついてくるフェネック。
 public class FriendsFenec : PlayerChara

@@ -64,7 +64,7 @@ public static class FriendsInput
 	{
 		// Submit and Cancel go through the input manager and ignore the lock, so dialogs still
 		// answer while other buttons are blocked.
-		if (btn == FButton.Submit) {
+		if (btn == FButton.OK) {
 			return Input.GetButtonDown("Submit");
 		}
 
@@ -88,7 +88,7 @@ public static class FriendsInput
 
 	public static bool IsPress(FButton btn)
 	{
-		if (btn == FButton.Submit) {
+		if (btn == FButton.OK) {
 			return Input.GetButton("Submit");
 		}
 
@@ -260,8 +260,15 @@ public class FriendsInputConfigure
 		internal set;
 	}
 
-	private Dictionary<FButton, string> pad_config;
-	private Dictionary<FButton, string> key_config;
+	// Default bindings, which Load overwrites from keyconfig.txt (or Save writes when it is missing).
+	private Dictionary<FButton, string> pad_config = new Dictionary<FButton, string> {
+		{ FButton.Hand, "joystick button 0" }, { FButton.Item, "joystick button 1" }, { FButton.Foot, "joystick button 2" }, { FButton.Call, "joystick button 3" },
+		{ FButton.Rotate, "joystick button 4" }, { FButton.ItemMenu, "joystick button 5" }, { FButton.Help, "joystick button 6" }, { FButton.Menu, "joystick button 7" },
+	};
+	private Dictionary<FButton, string> key_config = new Dictionary<FButton, string> {
+		{ FButton.Hand, "z" }, { FButton.Item, "x" }, { FButton.Foot, "c" }, { FButton.Call, "v" },
+		{ FButton.Rotate, "a" }, { FButton.ItemMenu, "s" }, { FButton.Help, "d" }, { FButton.Menu, "q" },
+	};
 
 	public string Keyboard(FButton button)
 	{
@@ -376,9 +383,9 @@ public class FriendsInputConfigure
 		output.Append("#\n");
 		output.Append("\n");
 
-		// Writes every button from Jump to Examine, so those must stay contiguous in FButton and
+		// Writes every button from Hand to Menu, so those must stay contiguous in FButton and
 		// all be present in both maps.
-		for (int i = (int)FButton.Jump; i <= (int)FButton.Examine; i++) {
+		for (int i = (int)FButton.Hand; i <= (int)FButton.Menu; i++) {
 			FButton btn = (FButton)i;
 			output.Append(string.Format("{0} = {1} & {2}\n", btn, FriendsInputConfigure.KeyButtonToDisplay(this.key_config[btn]), FriendsInputConfigure.PadButtonToDisplay(this.pad_config[btn])));
 		}

@@ -1,4 +1,3 @@
-using HeartfulKDungeon;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public static class FriendsTalk
 {
-    static public string Message(this PlayerChara chara, MessageType type, bool isFirst)
+    static public string Message(this PlayerChara chara, MessageType type, bool isFirst = false)
     {
         if(!type.IsTalk())
         {
@@ -232,7 +231,7 @@ public static class FriendsTalk
             talks.Add(MessageType.Talk_HurryUp1);
         }
 
-        if(FriendsData.Mode == PlayMode.Encount)
+        if(FriendsData.Mode == Mode.Fennec)
         {
             // Only the furthest Fennec-mode stage reached adds its line; the base lines come in
             // only before any stage is reached.

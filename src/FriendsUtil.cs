@@ -61,6 +61,16 @@ public static class FriendsUtil
 		return FriendsUtil.Rand(0, denom, seed) < numer;
 	}
 
+	public static bool RandBool(int percent)
+	{
+		return FriendsUtil.RandBool(percent, 100);
+	}
+
+	public static bool RandBool()
+	{
+		return FriendsUtil.RandBool(1, 2);
+	}
+
 	public static float RandRatio(int? seed = null)
 	{
 		// Stays in [0, 1) at int precision, though float rounding can yield 1.0.
@@ -68,7 +78,7 @@ public static class FriendsUtil
 	}
 
 
-	public static Vector3 ScatterRC(Vector3 pos, float deviation = 0.3f)
+	public static Vector3 ScatterRC(this Vector3 pos, float deviation = 0.3f)
 	{
 		// Moves row and column by up to plus or minus the deviation in 0.01 steps; 0.3 gives -0.30
 		// to 0.29.
@@ -110,7 +120,7 @@ public class ChangeDetector<T>
 {
 	public T value { get; private set; }
 
-	public ChangeDetector(T def_value)
+	public ChangeDetector(T def_value = default)
 	{
 		this.value = def_value;
 	}

@@ -34,7 +34,7 @@ public class GivePocketCommand : SingletonBehaviour<GivePocketCommand>, IActionC
         if (!CanDoPocket(actor, context))
             return false;
 
-        if (context.itemOwner != ActionContext.ItemOwner.main)
+        if (context.itemOwner != ActionContext.ItemOwner.myself)
             return false;
 
         // The carried partner's pocket must have room for this item.

@@ -18,11 +18,11 @@ public class HelpItemInfo : MonoBehaviour
     private Color unknownColor = default;
 
     /// <summary>
-    /// For None the previous sprites are kept and only the text is blanked.
+    /// For Empty the previous sprites are kept and only the text is blanked.
     /// </summary>
     public void ShowItemHelp(ItemID itemId, bool known)
     {
-        if(itemId != ItemID.None)
+        if(itemId != ItemID.Empty)
         {
             var sprite = bundle.GetSprite(itemId);
             image.sprite = sprite.image;
@@ -32,7 +32,7 @@ public class HelpItemInfo : MonoBehaviour
         }
 
         // Friends items show their sprite but keep their description hidden even when known.
-        if (!known || itemId == ItemID.None || itemId.IsFriends())
+        if (!known || itemId == ItemID.Empty || itemId.IsFriends())
         {
             descText.text = "???";
             return;

@@ -22,9 +22,9 @@ public class HelpPageItems : MonoBehaviour
         int count = 0;
         foreach (ItemID id in ids)
         {
-            // None and friend items are skipped before a row is made, so they are not counted in
+            // Empty and friend items are skipped before a row is made, so they are not counted in
             // the content height.
-            if (id == ItemID.None || id.IsFriends()) { continue; }
+            if (id == ItemID.Empty || id.IsFriends()) { continue; }
             // The first listed item reuses the sample object; later ones are clones placed under
             // content.
             var item = itemSample;

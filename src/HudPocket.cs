@@ -73,7 +73,7 @@ public class HudPocket : MonoBehaviour, ItemPocket.IListener {
             var c = slots[0].GetColorSet(ownerId).backColor;
             c.a *= alpha;
             backFrame.color = c;
-            pocketName.text = ownerId == ItemID.Foot ? "FOOT" : ownerId.ToString();
+            pocketName.text = ownerId == ItemID.Empty ? "FOOT" : ownerId.ToString();
         }
     }
 

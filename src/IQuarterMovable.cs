@@ -1,15 +1,18 @@
 /// <summary>
-/// クォーター制データ管理クラス
+/// 段差の上り下りや移動方法を持つもの
 /// </summary>
 public interface IQuarterMovable
 {
-	int HGT { get; }
-
-	int UpStep { get; }
-	int UpAttack { get; }
-	int DownStep { get; }
-	int DownAttack { get; }
-	MoveType MoveType { get; }
+    /// <summary>
+    /// Steps and attacks are split into separate up and down values, so climbing up and dropping
+    /// down can have different limits.
+    /// </summary>
+    int UpStep { get; }
+    int DownStep { get; }
+    int UpAttack { get; }
+    int DownAttack { get; }
+    MoveType MoveType { get; }
+    bool IsDanger(Trap trap);
 }
 
 /// <summary>

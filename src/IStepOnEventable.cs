@@ -7,5 +7,5 @@ public interface IStepOnEventable
     /// <summary>
     /// force defaults to false, so callers that omit it get the normal behaviour.
     /// </summary>
-    System.Collections.IEnumerator FireEvent(PlayerChara target, bool isFirst, bool force = false);
+    System.Collections.IEnumerator FireEvent(PlayerChara target, bool isFirst = false, bool force = false);
 }

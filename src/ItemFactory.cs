@@ -1,4 +1,3 @@
-using CarterGames.Assets.AudioManager;
 using UnityEngine;
 
 /// <summary>

@@ -528,7 +528,7 @@ public static class ItemIDExt
     /// Poisonman gets (100 + 2) &lt;&lt; 8 plus its id. The low part is only kept within 8 bits on
     /// the unknown path, so large id values can spill into the rank bits.
     /// </summary>
-    public static int SortOrder(this ItemID item, bool library)
+    public static int SortOrder(this ItemID item, bool library = false)
     {
         if (item == ItemID.Empty) return -1;
         var category = item.Category();

@@ -66,7 +66,7 @@ public class JoinFallReaction : SingletonBehaviour<JoinFallReaction>, IReactionC
 			actor.Rotate( dir.Value );
 		}
 
-		yield return actor.Call( MessageType.FallJoined, true, wait : CharaAction.happy );
+		yield return actor.Call( MessageType.FallJoined, true, pose : CharaAction.happy );
 
 		yield return mutex.UnlockAndWait();
 

@@ -7,11 +7,11 @@ public enum MessageType
     /// Members are listed several to a line, so their ordinal values depend on this whole order.
     /// Reordering them changes any stored numbers.
     /// </summary>
-    System, EventTalk, OnLiftOn, OnLiftOff, OnGive, OnSwapPos,
+    System, EventTalk, TileItem, Battle, OnLiftOn, OnLiftOff, OnGive, OnSwapPos,
     OnDamage, OnRecover, OnDown, OnDownPartner, OnPullJoin,
-    OnEvent, Search,
+    OnEvent, Talk_WakeUp, Search,
     Help, HelpWait, HelpDown, HelpAnger, HelpDark, HelpDrunk, HelpHunger,
-    GiveUp, SoonJoin, Cheer, Present,
+    Give, Got, GiveUp, SoonJoin, Cheer, Present,
     FullPocket, Thank, ThankWake, ThankDirty, ThankKnown,
     Bind, FallOut, FallJoin, FallJoined,
     FallForce, Sleeping, WakeUp, DenyLift,

@@ -115,7 +115,7 @@ public class MudCommand : SingletonBehaviour<MudCommand>, IActionCommand {
 											--item.enhance;
 										}
 									},
-									toWhite ? NoticeType.ItemWhite : NoticeType.ItemWhiteBadge
+									toWhite ? NoticeType.ItemWhite : NoticeType.ItemMinus
 								);
 								break;
 							case MudType.destroy :

@@ -77,7 +77,7 @@ public class PartnerRepairBrain : Brain
                 option.targetChara = route.target;
                 option.param.Set("talk", MessageType.Present);
                 // A full partner pocket cannot take an offer, so the item is thrown instead.
-                return partner.Pocket.IsFull() ? BrainJudge.Throwing : BrainJudge.Offer;
+                return partner.Pocket.IsFull() ? BrainJudge.Throwing : BrainJudge.Give;
             }
             else if (partner.IsKnockDown || partner.IsSleep)
             {

@@ -70,8 +70,8 @@ public class PickUpCommand : SingletonBehaviour<PickUpCommand>, IActionCommand
 			// The lying object is removed only after the pocket has accepted the item.
 			DungeonEngine.ctrl.RemoveObject(owner);
 
-			// Dug items (visibleItem false) use the pocketed and pocket-full notices.
-			DungeonEngine.ui.NotifyAsync(visibleItem ? NoticeType.Picked : NoticeType.Pocketed,
+			// Dug items (visibleItem false) use the found-item and found-but-full notices.
+			DungeonEngine.ui.NotifyAsync(visibleItem ? NoticeType.GetItem : NoticeType.FoundItem,
 				player, item.FullName());
 			yield return new WaitForSeconds(0.2f);
 
@@ -80,7 +80,7 @@ public class PickUpCommand : SingletonBehaviour<PickUpCommand>, IActionCommand
 		else
 		{
 			failAction?.Invoke();
-			DungeonEngine.ui.NotifyAsync(visibleItem ? NoticeType.Inhibit : NoticeType.PocketFull,
+			DungeonEngine.ui.NotifyAsync(visibleItem ? NoticeType.FullPocket : NoticeType.FoundButFull,
 				player, item.FullName());
 		}
 	}

@@ -196,7 +196,7 @@ public abstract class PlayerChara : ThinkingChara,
 
     protected override void SynchronizeFaceAction(bool isSad) {
         Action(IsDontAct || isSad
-            ? CharaAction.sadKeep : CharaAction.keep);
+            ? CharaAction.liftedSad : CharaAction.lifted);
     }
 
     protected override IEnumerator OnLifeChanged(float changedLife,
@@ -467,7 +467,7 @@ public abstract class PlayerChara : ThinkingChara,
 
     #region Ask for others
 
-    public IEnumerator Call(MessageType type, bool is_first,
+    public IEnumerator Call(MessageType type, bool is_first = true,
             float sec = 0, bool auto_close = true,
             CharaAction? pose = null) {
         string msg = FriendsTalk.Message(this, type, is_first);

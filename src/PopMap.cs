@@ -68,7 +68,7 @@ class PopMap
         }
     }
 
-    public (int r, int c)? GetPosition(Area area = Area.normal)
+    public (int index, int order)? GetPosition(Area area = Area.normal)
     {
         switch (area)
         {

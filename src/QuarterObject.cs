@@ -1,4 +1,3 @@
-using Pelberio.Shape;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -115,7 +114,7 @@ public class QuarterObject : MonoBehaviour , IIdlingObject
 	/// 移動時はこれを使う。
 	/// 指定された成分だけposQを更新し、描画位置に反映する
 	/// </summary>
-	public void SetPosQ(float? r , float? c , float? h){
+	public void SetPosQ(float? r = null, float? c = null, float? h = null){
 		if(r != null) {
 			posQ.x = r.Value;
 		}
@@ -247,11 +246,11 @@ public class QuarterObject : MonoBehaviour , IIdlingObject
 		Idle();
 	}
 
-	public void Fade(bool isFadeIn)
+	public void Fade(bool fadeIn)
 	{
 		foreach(var sp in  GetComponentsInChildren<SpriteParts>())
 		{
-			sp.SetFadeAlpha( isFadeIn ? 1 : 0);
+			sp.SetFadeAlpha( fadeIn ? 1 : 0);
 		}
 	}
 

@@ -135,6 +135,7 @@ public static class SaveDataIO
 		using var ms = new MemoryStream( src );
 		using var cs = new CryptoStream( ms, des, CryptoStreamMode.Read );
 
-		cs.Read( dst, 0, dst.Length );
+		// One Read can stop before the last block, so it reads on to the end of the stream.
+		cs.ReadAtLeast( dst, dst.Length, false );
 	}
 }

@@ -28,7 +28,7 @@ public class SoundChannelSE : SoundChannel
 		}
 	}
 
-	public void Play( string name, float volume, float pan )
+	public void Play( string name, float volume, float pan, float pitchMin = 1 )
 	{
 		// A new sound cuts off the one playing unless the channel forbids overlap, or the playing
 		// sound is louder by more than 0.1.
@@ -43,6 +43,7 @@ public class SoundChannelSE : SoundChannel
 		AudioSource.Stop();
 		ringVolume = volume;
 		AudioSource.panStereo = pan;
+		AudioSource.pitch = Random.Range( pitchMin, 1f );
 		AudioSource.PlayOneShot(clip, ringVolume * Volume);
 	}
 

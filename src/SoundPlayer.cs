@@ -40,13 +40,13 @@ public class SoundPlayer : SingletonMonoBehaviour<SoundPlayer>, ISystemSaveDataL
 		return instance?.BGM?.PlayingName ?? "";
 	}
 
-	public static void RingSE( string name, float volumeRate = 1, float pan = 0 )
+	public static void RingSE( string name, float volumeRate = 1, float pan = 0, float pitchMin = 1 )
 	{
 		Init();
 		foreach( var info in Instance.SEs )
 		{
 			// Plays the sound on every channel that lists this name.
-			if( info.HasClip(name) ) info.Play( name, volumeRate, pan );
+			if( info.HasClip(name) ) info.Play( name, volumeRate, pan, pitchMin );
 		}
 	}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Pelberio;
 
 [ RequireComponent(typeof(ThinkingChara)) ]
 public class Speaker : MonoBehaviour

@@ -9,7 +9,7 @@ public class TalkCommand : SingletonBehaviour<TalkCommand>, IActionCommand
     public string Name => "話しかける";
     public bool UseTurn => true;
 
-    protected static ActionCommandCondition condition = new ActionCommandCondition(true, ActionCommandCondition.Physical.act);
+    protected static ActionCommandCondition condition = new ActionCommandCondition(true, ActionCommandCondition.Physical.act, canLift: true);
 
     public bool CanDo(ThinkingChara actor, ActionContext context)
     {

@@ -247,11 +247,10 @@ public abstract class ThinkingChara : ActionChara, IBattlable, ICharaPhysical
             return true;
         }
         BrainJudge judge = brain.Think();
-        // Stay returns false without filling judgeCmd, so Thinking counts it as a retry, not as an
-        // immediate stay.
+        // Stay spends the turn at once, so a player who stays or cannot act passes the turn.
         if (judge == BrainJudge.Stay)
         {
-            return false;
+            return true;
         }
         if (judge == BrainJudge.OptionAct)
         {
@@ -335,7 +334,7 @@ public abstract class ThinkingChara : ActionChara, IBattlable, ICharaPhysical
     {
         switch (mode)
         {
-            case OptionActMode.Wakeup:
+            case OptionActMode.WakeUp:
                 IsSleep = false;
                 return true;
         }
@@ -425,7 +424,7 @@ public abstract class ThinkingChara : ActionChara, IBattlable, ICharaPhysical
         return OnSandstarChanged(sandstar, prevSandstar);
     }
 
-    public void Receive(Damage damage, Direction? dir)
+    public void Receive(Damage damage, Direction? dir = null)
         => this.ActionCoroutine(Receive_(damage, dir));
 
     /// <summary>
@@ -727,7 +726,7 @@ public abstract class ThinkingChara : ActionChara, IBattlable, ICharaPhysical
     {
         if (IsLifted())
         {
-            Action((IsDontAct) ? CharaAction.sleeplifted : CharaAction.normallifted, true);
+            Action((IsDontAct) ? CharaAction.liftedSad : CharaAction.lifted, true);
         }
         else if (IsKnockDown)
         {

@@ -207,14 +207,14 @@ public class TileSprites {
 	public Sprite side2R;
 
 	public Sprite TopSprite(Tile.Dir dir) {
-		return dir == Tile.Dir.Left ? topL : topR;
+		return dir == Tile.Dir.L ? topL : topR;
 	}
 
 	public Sprite SideSprite(Tile.Dir dir) {
-		return dir == Tile.Dir.Left ? sideL : sideR;
+		return dir == Tile.Dir.L ? sideL : sideR;
 	}
 
 	public Sprite SideSprite2(Tile.Dir dir) {
-		return dir == Tile.Dir.Left ? side2L : side2R;
+		return dir == Tile.Dir.L ? side2L : side2R;
 	}
 }

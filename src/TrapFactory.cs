@@ -111,7 +111,7 @@ public class TrapFactory : SingletonMonoBehaviour<TrapFactory> {
             // 汚れる
             if (item.id.IsDirtyAble()) {
                 // Even odds: 1 in 2.
-                if(FriendsUtil.RandBool(chance: 1, length: 2)) {
+                if(FriendsUtil.RandBool(1, 2)) {
                     item.dirty = true;
                 }
             }

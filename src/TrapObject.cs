@@ -1,4 +1,3 @@
-using FriendsApp;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -61,7 +60,7 @@ public class TrapObject : LyingObject {
     /// <summary>
     /// 発見された
     /// </summary>
-    public override bool OnBeFound(ThinkingChara founder) {
+    public override bool OnBeFound(ThinkingChara founder = null) {
         // Already found: no change, returns false.
         if (trap.found) {
             return false;

@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// A test drives the game as the start runs it: the start's builders and Runner, a fresh data folder,
+/// typed lines and what they printed.
+/// </summary>
+public abstract class Play : IDisposable
+{
+	protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "friends-test-" + Guid.NewGuid().ToString("N"));
+	readonly StringWriter output = new StringWriter();
+
+	protected Play()
+	{
+		Host.Reset();
+		Directory.CreateDirectory(DataPath);
+		Environment.SetEnvironmentVariable("FRIENDS_DATA_PATH", DataPath);
+		Runner.Out = output;
+	}
+
+	protected string DataFile(string name) => Path.Combine(DataPath, name);
+
+	/// <summary>Boots the scene and returns what it printed.</summary>
+	protected string Boot(string scene = "TitleScene")
+	{
+		Runner.Boot(scene);
+		return Printed();
+	}
+
+	/// <summary>Runs the typed lines and returns what they printed.</summary>
+	protected string Type(params string[] lines)
+	{
+		foreach (var line in lines) Runner.Line(line);
+		return Printed();
+	}
+
+	string Printed()
+	{
+		var text = output.ToString();
+		output.GetStringBuilder().Clear();
+		return text;
+	}
+
+	public void Dispose()
+	{
+		Host.Reset();
+		Runner.Out = Console.Out;
+		Directory.Delete(DataPath, true);
+	}
+}
