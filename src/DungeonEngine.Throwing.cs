@@ -28,7 +28,7 @@ public partial class DungeonEngine
 			{
 				int nr = r + d.R(), nc = c + d.C();
 				var nh = ctrl.GetHeight(nr, nc);
-				if (0 < nh && nh <= h && ctrl.IsFreeTile(nr, nc))
+				if (nh <= h && ctrl.IsFreeTile(nr, nc))
 				{
 					return new Vector2Int(nr, nc);
 				}

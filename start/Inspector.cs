@@ -41,21 +41,26 @@ public static class Inspector
 		int dot = line.IndexOf('.');
 		var c = Find(inspect || dot < 0 ? line : line.Substring(0, dot));
 		if (c == null) return false;
-		try {
+		try
+		{
 			if (inspect) Print(c);
-			else if (line.Contains('=')) {
+			else if (line.Contains('='))
+			{
 				int eq = line.IndexOf('=');
 				if (!Set(c, line.Substring(dot + 1, eq - dot - 1).Trim(), line.Substring(eq + 1).Trim())) Console.WriteLine("No such field: " + line.Substring(0, eq).Trim());
 			}
-			else {
+			else
+			{
 				string item = line.Substring(dot + 1).Trim();
 				var m = Methods(c.GetType()).FirstOrDefault(x => MenuItem(x) == item);
 				if (m == null) Console.WriteLine("No context menu item: " + item);
 				else m.Invoke(c, null);
 			}
 		}
-		catch (Exception e) {
-			Console.Error.WriteLine((e is TargetInvocationException ? e.InnerException : e).ToString());
+		catch (Exception e)
+		{
+			if (e is TargetInvocationException) e = e.InnerException;
+			Console.Error.WriteLine(e.GetType().Name + ": " + e.Message);
 		}
 		return true;
 	}
@@ -71,7 +76,7 @@ public static class Inspector
 
 	// Unity serializes public fields and [SerializeField] ones, never static, const, readonly or [NonSerialized] ones.
 	static IEnumerable<FieldInfo> Fields(Type t) => Types(t).Reverse().SelectMany(x => x.GetFields(Members))
-		.Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))));
+		.Where(f => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField))));
 
 	static void Print(Component c)
 	{
@@ -81,8 +86,8 @@ public static class Inspector
 
 	static string Text(object v)
 	{
-		if (v is UnityEngine.Object o) return o != null ? o.name : "None";
-		if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return Convert.ToString(v, CultureInfo.InvariantCulture);
+		if (v == null || v is UnityEngine.Object) return v is UnityEngine.Object o && o != null ? o.name : "None";
+		if (v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return Convert.ToString(v, CultureInfo.InvariantCulture);
 		if (v is IList l) return string.Join(",", l.Cast<object>().Select(Text));
 		return JsonUtility.ToJson(v);
 	}
@@ -90,20 +95,24 @@ public static class Inspector
 	static bool Set(object o, string path, string text)
 	{
 		var names = path.Split('.');
-		for (int i = 0; ; i++) {
+		for (int i = 0; ; i++)
+		{
 			string name = names[i];
 			int b = name.IndexOf('['), index = b < 0 ? -1 : int.Parse(name.Substring(b + 1).TrimEnd(']'));
 			var f = Fields(o.GetType()).FirstOrDefault(x => x.Name == (b < 0 ? name : name.Substring(0, b)));
 			if (f == null) return false;
 			bool last = i == names.Length - 1;
-			if (last && index < 0) {
+			if (last && index < 0)
+			{
 				f.SetValue(o, Clamp(f, Parse(f.FieldType, text)));
 				return true;
 			}
 			o = f.GetValue(o);
-			if (index >= 0) {
+			if (index >= 0)
+			{
 				var list = (IList)o;
-				if (last) {
+				if (last)
+				{
 					list[index] = Parse(ElementType(f.FieldType), text);
 					return true;
 				}
@@ -130,7 +139,8 @@ public static class Inspector
 		if (t.IsEnum) return Enum.Parse(t, s, true);
 		if (t.IsPrimitive) return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
 		var e = ElementType(t);
-		if (e != null && (e == typeof(string) || e.IsEnum || e.IsPrimitive)) {
+		if (e != null && (e == typeof(string) || e.IsEnum || e.IsPrimitive))
+		{
 			var p = s.Length == 0 ? new string[0] : s.Split(',');
 			var a = Array.CreateInstance(e, p.Length);
 			for (int i = 0; i < p.Length; i++) a.SetValue(Parse(e, p[i].Trim()), i);

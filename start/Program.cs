@@ -7,14 +7,16 @@ using UnityEngine;
 /// </summary>
 public static class Program
 {
-	public static void Main()
+	public static void Main(string[] args)
 	{
-		Runner.Boot();
+		Inspector.RegisterEditorScene();
+		Runner.Boot(args.Length > 0 ? args[0] : "TitleScene");
 		string line;
 		while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
 		{
 			if (Console.IsInputRedirected) Console.WriteLine("< " + line);
-			if (!Runner.Line(line)) break;
+			if (Inspector.Handle(line)) Runner.Idle();
+			else if (!Runner.Line(line)) break;
 		}
 	}
 }

@@ -20,12 +20,12 @@ public static class Runner
 	public static int QuietFrames = 150, MaxFrames = 60 * 60;
 
 	static Dictionary<Text, string> shown = new Dictionary<Text, string>();
-	static string lastSelected;
+	static string lastSelected, scenes;
 
 	public static void Boot(string scene = "TitleScene")
 	{
 		shown.Clear();
-		lastSelected = null;
+		lastSelected = scenes = null;
 		Scenes.RegisterAll();
 		Host.Boot(scene);
 		Flush();
@@ -85,11 +85,18 @@ public static class Runner
 	}
 
 	/// <summary>
-	/// Prints the texts that appeared or changed since the last frame (shown: active, enabled, not clear),
+	/// Prints the texts that appeared or changed since the last frame,
 	/// in scene order, then the selected menu item when it changed. True when something was printed.
 	/// </summary>
 	static bool Flush()
 	{
+		// A scene that came this frame is shown from the next one, once its objects have started.
+		var loaded = string.Join(",", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name));
+		if (loaded != scenes)
+		{
+			scenes = loaded;
+			return true;
+		}
 		bool printed = false;
 		var now = new Dictionary<Text, string>();
 		for (int i = 0; i < SceneManager.sceneCount; i++)
@@ -98,7 +105,7 @@ public static class Runner
 			{
 				foreach (var t in root.GetComponentsInChildren<Text>())
 				{
-					if (!t.enabled || t.color.a <= 0 || string.IsNullOrEmpty(t.text)) continue;
+					if (!Shown(t)) continue;
 					now[t] = t.text;
 					if (shown.TryGetValue(t, out var was) && was == t.text) continue;
 					Out.WriteLine($"[{t.name}] {t.text.Replace("\n", " / ")}");
@@ -123,11 +130,12 @@ public static class Runner
 	/// <summary>The selected item as shown: its visible texts, or its name.</summary>
 	static string View(GameObject item)
 	{
-		var texts = item.GetComponentsInChildren<Text>()
-			.Where(t => t.enabled && t.color.a > 0 && !string.IsNullOrEmpty(t.text))
-			.Select(t => t.text.Replace("\n", " / ")).ToArray();
+		var texts = item.GetComponentsInChildren<Text>().Where(Shown).Select(t => t.text.Replace("\n", " / ")).ToArray();
 		return texts.Length > 0 ? string.Join(" | ", texts) : item.name;
 	}
+
+	/// <summary>A text is drawn when enabled, not clear and not empty (and active: GetComponentsInChildren finds only those).</summary>
+	static bool Shown(Text t) => t.enabled && t.color.a > 0 && !string.IsNullOrEmpty(t.text);
 
 	/// <summary>Key names as Unity spells them ("z", "up", "return", "left shift", "joystick button 0"), joined with '+'.</summary>
 	static bool Keys(string line, out KeyCode[] keys)

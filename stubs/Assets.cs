@@ -131,8 +131,6 @@ namespace UnityEngine
 		public TextAsset(string text) { data = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { data = bytes; }
 		public string text => System.Text.Encoding.UTF8.GetString(data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF ? data.Skip(3).ToArray() : data);
-		public byte[] bytes => data;
-		public override string ToString() => text;
 	}
 
 	public class Texture : Object
@@ -154,11 +152,10 @@ namespace UnityEngine
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
 		public Rect textureRect => rect;
-		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; } = 100;
 		public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-			new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, m_Name = "" };
+			new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, m_Name = "" };
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) =>
 			Create(texture, rect, pivot, pixelsPerUnit);
 	}
@@ -185,32 +182,23 @@ namespace UnityEngine
 		public void SetInt(string name, int value) => props[name] = value;
 		public void SetTexture(string name, Texture value) => props[name] = value;
 		public void SetVector(string name, Vector4 value) => props[name] = value;
-		public void SetColor(string name, Color value) => props[name] = value;
-		public float GetFloat(string name) => props.TryGetValue(name, out var v) ? Convert.ToSingle(v) : 0;
-		public int GetInt(string name) => props.TryGetValue(name, out var v) ? Convert.ToInt32(v) : 0;
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	public abstract class PropertyAttribute : Attribute { }
 	public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
 	public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-	public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-	public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute(float height = 8) { } }
 	public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
 	public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1, m_Type2;
+		public readonly Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
 	}
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
 	public sealed class ContextMenu : Attribute { public readonly string menuItem; public ContextMenu(string itemName) { menuItem = itemName; } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
@@ -225,7 +213,6 @@ namespace UnityEngine.Assertions
 {
 	public static class Assert
 	{
-		public static void IsTrue(bool condition, string message = null) => Debug.Assert(condition, message);
 	}
 }
 

@@ -11,7 +11,6 @@ namespace UnityEngine
 		[NonSerialized] bool instanced;
 		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 		public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
-		public Material sharedMaterial { get => m_Material; set { m_Material = value; instanced = false; } }
 		public Material material
 		{
 			get
@@ -34,14 +33,13 @@ namespace UnityEngine
 	public sealed class Camera : Behaviour
 	{
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0);
-		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5;
 		public static Camera main
 		{
 			get
 			{
 				var cams = Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-				return cams.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? cams.FirstOrDefault();
+				return cams.FirstOrDefault(c => c.gameObject.CompareTag("MainCamera")) ?? cams.FirstOrDefault();
 			}
 		}
 		public Vector3 WorldToScreenPoint(Vector3 p)
@@ -65,8 +63,6 @@ namespace UnityEngine
 	public sealed class CanvasGroup : Behaviour
 	{
 		public float alpha { get; set; } = 1;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 
 	public static class RectTransformUtility
@@ -82,7 +78,6 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		public float normalizedTime { get; internal set; }
-		public int shortNameHash { get; internal set; }
 	}
 
 	public sealed class Animator : Behaviour
@@ -94,7 +89,7 @@ namespace UnityEngine
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 		public float speed { get => m_Speed; set { start = Normalized; since = Host.now; m_Speed = value; } }
 		float Normalized => start + (float)(Host.now - since) * m_Speed;
-		public static int StringToHash(string name) => name == null ? 0 : name.Aggregate(5381, (h, c) => h * 33 + c);
+		static int StringToHash(string name) => name == null ? 0 : name.Aggregate(5381, (h, c) => h * 33 + c);
 		public void Play(string stateName) => Play(StringToHash(stateName), -1, float.NegativeInfinity);
 		public void Play(string stateName, int layer, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
@@ -102,7 +97,7 @@ namespace UnityEngine
 			if (float.IsNegativeInfinity(normalizedTime)) { if (stateNameHash == state) return; normalizedTime = 0; }
 			state = stateNameHash; start = normalizedTime; since = Host.now;
 		}
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { normalizedTime = Normalized, shortNameHash = state };
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { normalizedTime = Normalized };
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -114,12 +109,11 @@ namespace UnityEngine
 		public float panStereo { get; set; }
 		public bool loop { get; set; }
 		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
 		public bool isPlaying => Host.now < playingUntil;
 		public void Play() => playingUntil = clip == null || clip.length <= 0 ? -1 : loop ? double.MaxValue : Host.now + clip.length / Math.Abs(pitch);
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1)
 		{
-			if (clip != null && clip.length > 0) playingUntil = Math.Max(playingUntil, Host.now + clip.length);
+			if (clip != null && clip.length > 0) playingUntil = Math.Max(playingUntil, Host.now + clip.length / Math.Abs(pitch));
 		}
 		public void Stop() => playingUntil = -1;
 	}
@@ -145,7 +139,6 @@ namespace UnityEngine
 					? new Resolution { width = a, height = b, refreshRate = 60 } : new Resolution { width = 1920, height = 1080, refreshRate = 60 };
 			}
 		}
-		public static Resolution currentResolution => Display;
 		public static Resolution[] resolutions
 		{
 			get
@@ -159,7 +152,6 @@ namespace UnityEngine
 		}
 		public static int width => w > 0 ? w : Display.width;
 		public static int height => h > 0 ? h : Display.height;
-		public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
 		{
 			w = width; h = height; fullScreen = fullscreen;

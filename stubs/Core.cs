@@ -21,7 +21,6 @@ namespace UnityEngine
 		public static implicit operator bool(Object exists) => Alive(exists);
 		public override bool Equals(object other) => (other == null || other is Object) && this == (Object)other;
 		public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
-		public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
 		public override string ToString() => $"{name} ({GetType().FullName})";
 
 		public string name
@@ -31,7 +30,6 @@ namespace UnityEngine
 		}
 
 		public static void Destroy(Object obj) { if (Alive(obj) && !Host.toDestroy.Contains(obj)) Host.toDestroy.Add(obj); }
-		public static void DestroyImmediate(Object obj) => Host.DestroyNow(obj);
 		public static void DontDestroyOnLoad(Object target)
 		{
 			var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -41,7 +39,6 @@ namespace UnityEngine
 		}
 
 		public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			var live = Host.objects.Where(g => !g.destroyed && g.activeInHierarchy);
@@ -65,7 +62,6 @@ namespace UnityEngine
 		internal bool m_Active = true, prefab;
 		internal SceneData m_Scene;
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] components)
@@ -96,8 +92,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
+				if (!r.m_Type0.IsAbstract && GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
 			return AddRaw(type);
 		}
 		internal Component AddRaw(Type type)
@@ -137,7 +132,6 @@ namespace UnityEngine
 			return default;
 		}
 		public bool CompareTag(string t) => tag == t;
-		public static GameObject Find(string name) => Host.objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.m_Name == name);
 	}
 
 	public class Component : Object
@@ -145,14 +139,12 @@ namespace UnityEngine
 		[NonSerialized] internal GameObject m_GameObject;
 		public GameObject gameObject => m_GameObject;
 		public Transform transform => m_GameObject.transform;
-		public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 		public Component GetComponent(Type type) => gameObject.GetComponent(type);
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-		public bool CompareTag(string t) => gameObject.tag == t;
 	}
 
 	public class Behaviour : Component
@@ -224,21 +216,11 @@ namespace UnityEngine
 		}
 		public int childCount => m_Children.Count;
 		public Transform GetChild(int index) => m_Children[index];
-		public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0;
-		public void SetSiblingIndex(int i) { if (m_Parent == null) return; var l = m_Parent.m_Children; l.Remove(this); l.Insert(Math.Clamp(i, 0, l.Count), this); }
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
+		public void SetAsLastSibling() { if (m_Parent == null) return; m_Parent.m_Children.Remove(this); m_Parent.m_Children.Add(this); }
 		public bool IsChildOf(Transform parent)
 		{
 			for (var t = this; t != null; t = t.m_Parent) if (t == parent) return true;
 			return false;
-		}
-		public Transform Find(string n)
-		{
-			var t = this;
-			foreach (var part in n.Split('/'))
-				if ((t = t.m_Children.FirstOrDefault(c => c.gameObject.m_Name == part)) == null) return null;
-			return t;
 		}
 		public IEnumerator GetEnumerator() { for (int i = 0; i < m_Children.Count; i++) yield return m_Children[i]; }
 
@@ -346,7 +328,7 @@ namespace UnityEngine
 
 		static GameObject Copy(GameObject src, Dictionary<Object, Object> map)
 		{
-			var dst = new GameObject(src.m_Name) { m_Active = src.m_Active, tag = src.tag, layer = src.layer };
+			var dst = new GameObject(src.m_Name) { m_Active = src.m_Active, tag = src.tag };
 			map[src] = dst;
 			foreach (var c in src.comps)
 				if (!c.destroyed) map[c] = dst.AddRaw(c.GetType());

@@ -258,7 +258,6 @@ namespace UnityEngine
 			foreach (var c in Host.coroutines.ToArray()) if (c.owner == this && c.root == routine) Host.Stop(c);
 		}
 		public void StopAllCoroutines() => Host.StopAll(this);
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class YieldInstruction { }
@@ -323,18 +322,10 @@ namespace UnityEngine
 		public override bool keepWaiting => !predicate();
 	}
 
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => predicate();
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		internal Action run = () => { };
 		public bool isDone { get; internal set; }
-		public float progress => isDone ? 1 : 0;
 		internal static AsyncOperation Queue(AsyncOperation op, Action run)
 		{
 			op.run = run;
@@ -348,8 +339,6 @@ namespace UnityEngine
 		public static float time { get; internal set; }
 		public static float deltaTime => 1f / 60;
 		public static float unscaledTime => time;
-		public static float unscaledDeltaTime => deltaTime;
-		public static float realtimeSinceStartup => time;
 		public static int frameCount { get; internal set; }
 	}
 
@@ -365,7 +354,6 @@ namespace UnityEngine
 				return p;
 			}
 		}
-		public static bool isPlaying => true;
 		public static void Quit() => Host.QuitRequested = true;
 	}
 
@@ -375,7 +363,5 @@ namespace UnityEngine
 		public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
 		public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
 		public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
-		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-		public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed " + message); }
 	}
 }

@@ -21,7 +21,6 @@ namespace UnityEngine.SceneManagement
 		internal Scene(SceneData d) { this.d = d; }
 		public string name => d?.name;
 		public bool isLoaded => d != null && d.loaded;
-		public bool IsValid() => d != null;
 		public GameObject[] GetRootGameObjects()
 		{
 			var s = d;
@@ -46,7 +45,6 @@ namespace UnityEngine.SceneManagement
 		}
 		public static Scene GetSceneByName(string name) => new Scene(Host.loaded.FirstOrDefault(s => s.name == name));
 
-		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneName, mode);
 		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{

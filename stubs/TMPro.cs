@@ -16,8 +16,6 @@ namespace UnityEngine.TextCore
 
 	public struct GlyphMetrics
 	{
-		public float width { get; set; }
-		public float height { get; set; }
 		public float horizontalBearingX { get; set; }
 		public float horizontalBearingY { get; set; }
 		public float horizontalAdvance { get; set; }
@@ -25,7 +23,6 @@ namespace UnityEngine.TextCore
 
 	public class Glyph
 	{
-		public uint index { get; set; }
 		public GlyphRect glyphRect { get; set; }
 		public GlyphMetrics metrics { get; set; }
 	}
@@ -50,7 +47,6 @@ namespace TMPro
 	public abstract class TMP_Text : Graphic
 	{
 		[SerializeField] string m_text = "";
-		public TMP_FontAsset font { get; set; }
 		public virtual string text
 		{
 			get => m_text;

@@ -11,6 +11,7 @@ public class FrontEndTests : Play
 		var shown = Boot();
 		Assert.True(File.Exists(DataFile("systemdata.bin")));
 		Assert.Contains("Hand = Z & Button0", File.ReadAllText(DataFile("keyconfig.txt")));
+		Assert.Equal(640, Screen.width);
 		Assert.Contains("[Version] DEMO MODE", shown);
 		Assert.Contains("> はじめる", shown);
 	}

@@ -15,7 +15,7 @@ public abstract class Play : IDisposable
 	{
 		Host.Reset();
 		Directory.CreateDirectory(DataPath);
-		Environment.SetEnvironmentVariable("FRIENDS_DATA_PATH", DataPath);
+		System.Environment.SetEnvironmentVariable("FRIENDS_DATA_PATH", DataPath);
 		Runner.Out = output;
 	}
 
@@ -25,6 +25,10 @@ public abstract class Play : IDisposable
 	protected string Boot(string scene = "TitleScene")
 	{
 		Runner.Boot(scene);
+		// Host.Reset destroyed the last test's sound player, which the game never does: let the
+		// system-save dispatcher's weak reference to it go before a setting notifies it.
+		System.GC.Collect();
+		System.GC.WaitForPendingFinalizers();
 		return Printed();
 	}
 

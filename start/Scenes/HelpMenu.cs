@@ -17,12 +17,12 @@ public static class HelpMenuScene
 		for (int i = 0; i < 4; i++)
 		{
 			texts[i] = Make.Text("EnemyLv" + i, enemyInfo.gameObject);
-			images[i] = Make.Image("EnemyImage" + i, enemyInfo.gameObject);
+			images[i] = Make.Ui<Image>("EnemyImage" + i, enemyInfo.gameObject);
 		}
 		Make.Set(enemyInfo, "unknownColor", gray);
 		Make.Set(enemyInfo, "descText", texts);
 		Make.Set(enemyInfo, "image", images);
-		Make.Set(enemyInfo, "bossImage", Make.Image("BossImage", enemyInfo.gameObject));
+		Make.Set(enemyInfo, "bossImage", Make.Ui<Image>("BossImage", enemyInfo.gameObject));
 		var enemyRow = Row<HelpEnemyItemSwitcher>(enemyContent);
 		Make.Set(enemyRow, "info", enemyInfo);
 		var enemyPage = enemys.gameObject.AddComponent<HelpPageEnemys>();
@@ -37,8 +37,8 @@ public static class HelpMenuScene
 		Make.Set(bundle, "spriteSize", new Vector2Int(32, 32));
 		Make.Set(itemInfo, "bundle", bundle);
 		Make.Set(itemInfo, "unknownColor", gray);
-		Make.Set(itemInfo, "image", Make.Image("ItemImage", itemInfo.gameObject));
-		Make.Set(itemInfo, "icon", Make.Image("ItemIcon", itemInfo.gameObject));
+		Make.Set(itemInfo, "image", Make.Ui<Image>("ItemImage", itemInfo.gameObject));
+		Make.Set(itemInfo, "icon", Make.Ui<Image>("ItemIcon", itemInfo.gameObject));
 		Make.Set(itemInfo, "descText", Make.Text("ItemDesc", itemInfo.gameObject));
 		var itemRow = Row<HelpItemItemSwitcher>(itemContent);
 		Make.Set(itemRow, "info", itemInfo);
@@ -53,9 +53,9 @@ public static class HelpMenuScene
 	/// <summary>A sliding page with its title and a scrolling list.</summary>
 	static HudPresenterFade Page(string name, GameObject canvas, string title, out RectTransform content)
 	{
-		var page = Make.Obj<CanvasGroup>(name, canvas).gameObject.AddComponent<HudPresenterFade>();
+		var page = Make.Ui<CanvasGroup>(name, canvas).gameObject.AddComponent<HudPresenterFade>();
 		Make.Text(name + "Title", page.gameObject, title);
-		var list = Make.Obj<ScrollRect>(name + "List", page.gameObject);
+		var list = Make.Ui<ScrollRect>(name + "List", page.gameObject);
 		list.gameObject.AddComponent<ScrollToSelected>();
 		content = Make.Obj<RectTransform>(name + "Content", list.gameObject);
 		list.content = content;
@@ -67,7 +67,7 @@ public static class HelpMenuScene
 	{
 		var text = Make.Text("Row", content.gameObject);
 		var item = text.gameObject.AddComponent<HelpMenuItem>();
-		item.colors = Make.Colors(Color.gray);
+		item.navigation = new Navigation { mode = Navigation.Mode.Explicit };
 		var switcher = text.gameObject.AddComponent<T>();
 		Make.Set(item, "switcher", switcher);
 		return switcher;

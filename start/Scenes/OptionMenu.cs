@@ -27,7 +27,9 @@ public static class OptionMenuScene
 	{
 		var item = Make.Item<SettingsOptionItem>(id.ToString(), menu.gameObject, label);
 		item.id = id;
-		item.colors = Make.Colors(Color.clear);
+		var colors = item.colors;
+		colors.disabledColor = Color.clear;
+		item.colors = colors;
 		Make.Set(item, "onValueChanged", Make.Event(() => menu.OnValueChanged(item)));
 		for (int i = 0; i < values.Length; i += 2)
 		{

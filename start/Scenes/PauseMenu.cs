@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>The "PauseMenu" overlay of the dungeon: the pair's info panels and the retire, option and help buttons.</summary>
 public static class PauseMenuScene
@@ -23,10 +24,10 @@ public static class CharaInfo
 {
 	public static HudCharaInfo Build(string name, GameObject parent)
 	{
-		var panel = Make.Obj<CanvasGroup>(name, parent).gameObject;
+		var panel = Make.Ui<CanvasGroup>(name, parent).gameObject;
 		Make.Set(panel.AddComponent<HudPresenterFade>(), "playOnStart", false);
 		var info = panel.AddComponent<HudCharaInfo>();
-		Make.Set(info, "image", Make.Image(name + "Image", panel));
+		Make.Set(info, "image", Make.Ui<Image>(name + "Image", panel));
 		foreach (var field in new[] { "status", "hpValueText", "hpMaxText", "spValueText", "spMaxText", "moveTypeText", "stepBonusText",
 			"strText", "strBonusText", "dexText", "dexBonusText", "intText", "intBonusText", "attackText", "throwText", "statusText" })
 		{
