@@ -76,7 +76,7 @@ public partial class DungeonEngine
 			var block = blockMap.Get(r, c);
 			var lying = lyingMap.Get(r, c);
 			if (obj is ActionChara) return (chara == null || chara == obj) && block == null;
-			if (obj is BlockObject) return chara == null && (block == null || block == obj);
+			if (obj is BlockObject) return chara == null && lying == null && (block == null || block == obj);
 			return block == null && (lying == null || lying == obj);
 		}
 
@@ -151,6 +151,8 @@ public partial class DungeonEngine
 		/// </summary>
 		public void RemoveObject(QuarterObject obj)
 		{
+			// DungeonPopper passes what a factory could not make, too.
+			if (!obj) return;
 			ClearOccupy(obj);
 			if (obj is ThinkingChara thinker) charas.Remove(thinker);
 			if (obj is ITurnEndUpdater updater) updaters.Remove(updater);

@@ -27,6 +27,8 @@ public partial class DungeonEngine : MonoBehaviour
 	[SerializeField] private EventSkipIndicator skipIndicator = default;
 	[SerializeField] private StartCaller startCaller = default;
 
+	const int kThinkRetryMax = 10;
+
 	void Awake()
 	{
 		ctrl = new DungeonController(this);
@@ -58,8 +60,10 @@ public partial class DungeonEngine : MonoBehaviour
 
 	IEnumerator Run()
 	{
-		yield return SetupFloor();
-		yield return RunTurns();
+		// A resumed floor was saved after the scene of its turn had played.
+		bool resume = FriendsData.Turn >= 0;
+		yield return SetupFloor(resume);
+		yield return RunTurns(resume);
 	}
 
 	void Update()
@@ -82,15 +86,24 @@ public partial class DungeonEngine : MonoBehaviour
 	/// Builds the floor of FriendsData: a saved turn of 0 or more resumes it where it was saved,
 	/// -1 is a fresh floor that the popper fills and the friends drop into.
 	/// </summary>
-	IEnumerator SetupFloor()
+	IEnumerator SetupFloor(bool resume)
 	{
 		var level = FriendsData.CurrentLevel;
 		var data = FriendsData.CurrentField;
-		bool resume = FriendsData.Turn >= 0;
 		var main = ctrl.GetMainChara();
 		var partner = ctrl.GetPartnerChara(main);
 		main.gameObject.AddComponent<InputBrain>();
 		partner.gameObject.AddComponent<PartnerBrain>();
+		// The user's own buttons: help, the pocket menu and the system menu.
+		main.RegisterAbility(BrainJudge.Check, CheckHelpCommand.Instance);
+		main.RegisterAbility(BrainJudge.Help, ItemHelpCommand.Instance);
+		main.RegisterAbility(BrainJudge.Help, ItemNameCommand.Instance);
+		main.RegisterAbility(BrainJudge.Swap, SwapCommand.Instance);
+		main.RegisterAbility(BrainJudge.Sort, SortCommand.Instance);
+		main.RegisterAbility(BrainJudge.ItemMenu, ItemMenuOpenCommand.Instance);
+		main.RegisterAbility(BrainJudge.ItemMenu, ItemMenuCloseCommand.Instance);
+		main.RegisterAbility(BrainJudge.ItemCursor, ItemMenuCursorCommand.Instance);
+		main.RegisterAbility(BrainJudge.SystemMenu, SystemMenuCommand.Instance);
 
 		field.Generate(data);
 		field.BuildSprites(tileFactory);
@@ -114,8 +127,8 @@ public partial class DungeonEngine : MonoBehaviour
 		{
 			FriendsData.IsCellienRoom = ctrl.popper.TryPopHouse(level.option.house, FriendsData.DownByFall);
 		}
-		// 上に残った相方は fallJoinTurn に落ちてくるまで見せない
-		if (partner.IsStayAbove)
+		// 上に残った相方・落ちた相方は見せない
+		if (partner.IsFarAway)
 		{
 			partner.Fade(false);
 		}
@@ -154,11 +167,15 @@ public partial class DungeonEngine : MonoBehaviour
 	/// One loop is one turn: events of the turn, a late partner's drop, the save, the main's choice
 	/// and then everyone else (twice, for double speed), and the end of turn.
 	/// </summary>
-	IEnumerator RunTurns()
+	IEnumerator RunTurns(bool resume)
 	{
 		while (true)
 		{
-			eventPlayer.OnStartTurn(FriendsData.Turn);
+			if (!resume)
+			{
+				eventPlayer.OnStartTurn(FriendsData.Turn);
+			}
+			resume = false;
 			yield return WaitReady();
 			yield return JoinPartner();
 			SaveRun();
@@ -219,9 +236,18 @@ public partial class DungeonEngine : MonoBehaviour
 		hudController.SetActiveCommand(main.LastCommand);
 
 		var others = ctrl.charas.FindAll(c => c != main);
+		var retries = new Dictionary<ThinkingChara, int>();
 		while (true)
 		{
-			others.RemoveAll(c => Think(c, isDoubleTurn));
+			// A brain that keeps choosing what costs no turn (a blocked walk only turns in place)
+			// is told to stay.
+			others.RemoveAll(c =>
+			{
+				retries.TryGetValue(c, out var n);
+				retries[c] = c.IsIdling ? n + 1 : n;
+				if (n == kThinkRetryMax && c) c.Brain.StayOrder();
+				return Think(c, isDoubleTurn);
+			});
 			if (others.Count == 0) break;
 			yield return null;
 			yield return WaitReady();
@@ -235,6 +261,7 @@ public partial class DungeonEngine : MonoBehaviour
 
 	IEnumerator EndTurn()
 	{
+		yield return WaitReady();
 		var busy = new List<ITurnEndUpdater>();
 		foreach (var updater in ctrl.GetUpdaters())
 		{
@@ -307,7 +334,7 @@ public partial class DungeonEngine : MonoBehaviour
 	{
 		readonly DungeonEngine engine;
 
-		public bool IsLeaving { get; private set; }
+		internal bool IsLeaving { get; private set; }
 
 		public DungeonNavi(DungeonEngine engine)
 		{

@@ -26,7 +26,7 @@ public static class Prefabs
 	{
 		var player = Make.Obj<SoundPlayer>("Sound Player");
 		Make.Set(player, "bgmRate", 0.8f);
-		Channel<SoundChannelBGM>(player.gameObject, "BGM", "bgm/", ".ogg", true, "title");
+		Channel<SoundChannelBGM>(player.gameObject, "BGM", "bgm/", ".ogg", true, "title main");
 		Channel<SoundChannelSE>(player.gameObject, "SystemSE", "se/", ".wav", false, "ok cancel cursor get");
 		Channel<SoundChannelSE>(player.gameObject, "GameSE", "se/", ".wav", false,
 			"attack bind bomun boko break bukubuku burn coin curse dark debuf dirty doon eat enbuf equip fall fire gasagasa growth hanabi happy " +

@@ -16,10 +16,14 @@ public static class Runner
 	public static TextWriter Out = Console.Out;
 	/// <summary>Prints the current floor for a typed "map"; the dungeon scene's builder sets it.</summary>
 	public static Action<TextWriter> Map;
+	/// <summary>Prints what else the screen shows (the dungeon's damage numbers) each frame; true when it printed.</summary>
+	public static Func<TextWriter, bool> Watch;
 	/// <summary>The game waits for input once this many frames pass with nothing printed and no scene loading.</summary>
 	public static int QuietFrames = 150, MaxFrames = 60 * 60;
 
-	static Dictionary<Text, string> shown = new Dictionary<Text, string>();
+	/// <summary>A text is printed once it has kept its value this many frames, so a typed-out line prints whole.</summary>
+	public static int Settle = 6;
+	static Dictionary<Text, (string text, int frames)> shown = new Dictionary<Text, (string, int)>();
 	static string lastSelected, scenes;
 
 	public static void Boot(string scene = "TitleScene")
@@ -98,7 +102,7 @@ public static class Runner
 			return true;
 		}
 		bool printed = false;
-		var now = new Dictionary<Text, string>();
+		var now = new Dictionary<Text, (string, int)>();
 		for (int i = 0; i < SceneManager.sceneCount; i++)
 		{
 			foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
@@ -106,14 +110,16 @@ public static class Runner
 				foreach (var t in root.GetComponentsInChildren<Text>())
 				{
 					if (!Shown(t)) continue;
-					now[t] = t.text;
-					if (shown.TryGetValue(t, out var was) && was == t.text) continue;
+					var seen = shown.TryGetValue(t, out var was) && was.text == t.text ? (t.text, was.frames + 1) : (t.text, 0);
+					now[t] = seen;
+					if (seen.Item2 != Settle) continue;
 					Out.WriteLine($"[{t.name}] {t.text.Replace("\n", " / ")}");
 					printed = true;
 				}
 			}
 		}
 		shown = now;
+		if (Watch != null && Watch(Out)) printed = true;
 
 		var es = EventSystem.current;
 		var selected = es != null && es.enabled ? es.currentSelectedGameObject : null;

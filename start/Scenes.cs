@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>Every scene and prefab that the code loads by name, with its builder (what the scene files would be).</summary>
@@ -6,6 +7,7 @@ public static class Scenes
 {
 	public static readonly (string name, Action build)[] List = {
 		("TitleScene", TitleScene.Build),
+		("DungeonScene", DungeonScene.Build),
 		("GameOverScene", GameOverScene.Build),
 		("ModeMenu", ModeMenuScene.Build),
 		("OptionMenu", OptionMenuScene.Build),
@@ -23,6 +25,6 @@ public static class Scenes
 	public static void RegisterAll()
 	{
 		foreach (var (name, build) in List) Host.RegisterScene(name, build);
-		foreach (var (path, build) in PrefabList) Host.RegisterPrefab(path, build);
+		foreach (var (path, build) in PrefabList.Concat(DungeonPrefabs.List)) Host.RegisterPrefab(path, build);
 	}
 }

@@ -165,7 +165,25 @@ namespace UnityEngine
 		public float length { get; internal set; }
 	}
 
-	public class RuntimeAnimatorController : Object { }
+	/// <summary>The clips of a controller; a clip plays as the state of its name and sends its events to the animator's object.</summary>
+	public class RuntimeAnimatorController : Object
+	{
+		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+	}
+
+	public class AnimationClip : Object
+	{
+		public float length { get; set; } = 1;
+		public bool isLooping { get; set; }
+		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+	}
+
+	public class AnimationEvent
+	{
+		public float time { get; set; }
+		public string functionName { get; set; }
+		public int intParameter { get; set; }
+	}
 
 	public sealed class Shader : Object
 	{

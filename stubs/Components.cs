@@ -82,22 +82,53 @@ namespace UnityEngine
 
 	public sealed class Animator : Behaviour
 	{
+		internal static readonly System.Collections.Generic.List<Animator> all = new System.Collections.Generic.List<Animator>();
 		[NonSerialized] int state;
-		[NonSerialized] float start;
+		[NonSerialized] float start, fired;
 		[NonSerialized] double since = Host.now;
 		float m_Speed = 1;
+		public Animator() => all.Add(this);
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 		public float speed { get => m_Speed; set { start = Normalized; since = Host.now; m_Speed = value; } }
-		float Normalized => start + (float)(Host.now - since) * m_Speed;
+		AnimationClip Clip => runtimeAnimatorController?.animationClips.FirstOrDefault(c => StringToHash(c.name) == state);
+		float Normalized => start + (float)(Host.now - since) * m_Speed / (Clip?.length ?? 1);
 		static int StringToHash(string name) => name == null ? 0 : name.Aggregate(5381, (h, c) => h * 33 + c);
 		public void Play(string stateName) => Play(StringToHash(stateName), -1, float.NegativeInfinity);
 		public void Play(string stateName, int layer, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			if (float.IsNegativeInfinity(normalizedTime)) { if (stateNameHash == state) return; normalizedTime = 0; }
-			state = stateNameHash; start = normalizedTime; since = Host.now;
+			state = stateNameHash; start = normalizedTime; since = Host.now; fired = normalizedTime - 1e-4f;
 		}
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { normalizedTime = Normalized };
+
+		/// <summary>Once a frame (after the coroutines): sends the events of the playing clip that its time passed, as Unity does.</summary>
+		internal static void TickAll()
+		{
+			all.RemoveAll(a => a.destroyed);
+			foreach (var a in all.ToArray()) if (!a.gameObject.prefab && a.isActiveAndEnabled) a.Tick();
+		}
+
+		void Tick()
+		{
+			var clip = Clip;
+			if (clip == null) return;
+			int s = state;
+			float from = fired, to = fired = clip.isLooping ? Normalized : Math.Min(Normalized, 1);
+			for (int k = Math.Max(0, (int)Math.Floor(from)); k <= (clip.isLooping ? (int)Math.Floor(to) : 0); k++)
+				foreach (var e in clip.events.OrderBy(e => e.time))
+				{
+					float t = k + e.time / clip.length;
+					if (t <= from || t > to) continue;
+					foreach (var b in gameObject.GetComponents<MonoBehaviour>())
+					{
+						var m = b.GetType().GetMethod(e.functionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+						try { m?.Invoke(b, m.GetParameters().Length == 1 ? new object[] { e.intParameter } : null); }
+						catch (System.Reflection.TargetInvocationException x) { Debug.LogException(x.InnerException); }
+					}
+					if (state != s) return;
+				}
+		}
 	}
 
 	public sealed class AudioSource : Behaviour

@@ -70,6 +70,7 @@ namespace UnityEngine
 			foreach (var b in snap) if (Ready(b) && !b.started) { b.started = true; Send(b, "Start"); }
 			foreach (var b in snap) if (Ready(b) && b.started) Send(b, "Update");
 			foreach (var c in coroutines.ToArray()) if (!c.done && c.Ready) c.Step();
+			Animator.TickAll();
 			foreach (var b in snap) if (Ready(b) && b.started) Send(b, "LateUpdate");
 			for (int i = 0; i < 10 && toDestroy.Count > 0; i++)
 			{
@@ -232,6 +233,7 @@ namespace UnityEngine
 			EventSystem.systems.Clear();
 			Selectable.all.Clear();
 			Screen.Reset();
+			Animator.all.Clear();
 		}
 	}
 
