@@ -43,7 +43,7 @@ public class ActionContext {
 
         PlayerChara player = actor as PlayerChara;
         if (player != null) {
-            this.item = player.Pocket.GetCurrentItem();
+            this.item = player.Pocket.GetCurrentItem(false);
             this.itemOwner = ItemOwner.myself;
             // The main slot comes first; the sub slot is only tried when the main slot is empty,
             // and itemOwner follows whichever one was used.

@@ -94,16 +94,6 @@ public partial class DungeonEngine : MonoBehaviour
 		var partner = ctrl.GetPartnerChara(main);
 		main.gameObject.AddComponent<InputBrain>();
 		partner.gameObject.AddComponent<PartnerBrain>();
-		// The user's own buttons: help, the pocket menu and the system menu.
-		main.RegisterAbility(BrainJudge.Check, CheckHelpCommand.Instance);
-		main.RegisterAbility(BrainJudge.Help, ItemHelpCommand.Instance);
-		main.RegisterAbility(BrainJudge.Help, ItemNameCommand.Instance);
-		main.RegisterAbility(BrainJudge.Swap, SwapCommand.Instance);
-		main.RegisterAbility(BrainJudge.Sort, SortCommand.Instance);
-		main.RegisterAbility(BrainJudge.ItemMenu, ItemMenuOpenCommand.Instance);
-		main.RegisterAbility(BrainJudge.ItemMenu, ItemMenuCloseCommand.Instance);
-		main.RegisterAbility(BrainJudge.ItemCursor, ItemMenuCursorCommand.Instance);
-		main.RegisterAbility(BrainJudge.SystemMenu, SystemMenuCommand.Instance);
 
 		field.Generate(data);
 		field.BuildSprites(tileFactory);
@@ -316,7 +306,7 @@ public partial class DungeonEngine : MonoBehaviour
 
 	/// <summary>
 	/// The run is saved at each turn start: the floor with everything on it, the turn, both friends
-	/// and the map memory, so that Continue resumes here.
+	/// and the map memory, with the system data's known lists, so that Continue resumes here.
 	/// </summary>
 	void SaveRun()
 	{
@@ -325,6 +315,7 @@ public partial class DungeonEngine : MonoBehaviour
 		FriendsData.SaveKnownMap(ctrl.knownMap);
 		FriendsData.SaveItemDictionary();
 		FriendsData.Save();
+		SystemSaveData.Save();
 	}
 
 	/// <summary>

@@ -60,11 +60,12 @@ public abstract class HudPresenter : MonoBehaviour {
     private IEnumerator PresentRoutine(float target) {
         gameObject.SetActive(true);
         var v = Progress;
-        while (v != target) {
+        // At least one frame, so that Play has stored routine before it is cleared below.
+        do {
             v = Mathf.MoveTowards(v, target, FriendsUtil.CalmDt(animationFrame));
             Progress = v;
             yield return null;
-        }
+        } while (v != target);
         // The hide deactivation happens only after the animation reaches 0.
         SwitchPresent(target > 0);
         routine = null;

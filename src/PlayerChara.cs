@@ -334,6 +334,16 @@ public abstract class PlayerChara : ThinkingChara,
         RegisterAbility(BrainJudge.Call, SleepingCommand.Instance);
         RegisterAbility(BrainJudge.Call, HelpCallCommand.Instance);
 
+        RegisterAbility(BrainJudge.Check, CheckHelpCommand.Instance);
+        RegisterAbility(BrainJudge.Help, ItemHelpCommand.Instance);
+        RegisterAbility(BrainJudge.Help, ItemNameCommand.Instance);
+        RegisterAbility(BrainJudge.Swap, SwapCommand.Instance);
+        RegisterAbility(BrainJudge.Sort, SortCommand.Instance);
+        RegisterAbility(BrainJudge.ItemMenu, ItemMenuOpenCommand.Instance);
+        RegisterAbility(BrainJudge.ItemMenu, ItemMenuCloseCommand.Instance);
+        RegisterAbility(BrainJudge.ItemCursor, ItemMenuCursorCommand.Instance);
+        RegisterAbility(BrainJudge.SystemMenu, SystemMenuCommand.Instance);
+
         // Walk abilities are registered after the base setup, so they come after any the base
         // class registers.
         base.SetupAbilitiesImpl();

@@ -30,7 +30,7 @@ public static class Prefabs
 		Channel<SoundChannelSE>(player.gameObject, "SystemSE", "se/", ".wav", false, "ok cancel cursor get");
 		Channel<SoundChannelSE>(player.gameObject, "GameSE", "se/", ".wav", false,
 			"attack bind bomun boko break bukubuku burn coin curse dark debuf dirty doon eat enbuf equip fall fire gasagasa growth hanabi happy " +
-			"hungry kin kirakira landing lift miss open paccan pikon pon poyon roar smoke smoke2 switch syakin throw tornade unbind wash zyabo1");
+			"hungry kin kirakira landing lift miss open paccan pikon pon poyon puyon roar smoke smoke2 switch syakin throw tornade unbind voice wash zyabo1");
 		return player.gameObject;
 	}
 

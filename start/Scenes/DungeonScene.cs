@@ -262,7 +262,11 @@ public static class DungeonScene
 		var input = Make.Ui<InputBalloon>("Input Balloon", canvas.gameObject, false);
 		Make.Set(input.gameObject.AddComponent<HudPresenterPop>(), "playOnStart", false);
 		Make.Set(input, "titleText", Make.Text("InputTitle", input.gameObject));
-		Make.Set(input, "input", Make.Ui<InputField>("Input", input.gameObject));
+		var field = Make.Ui<InputField>("Input", input.gameObject);
+		Make.Set(input, "input", field);
+		field.textComponent = Make.Text("InputText", field.gameObject);
+		field.onValueChanged.AddListener(_ => input.ChangeText());
+		field.onEndEdit.AddListener(_ => input.EnterText());
 		Make.Set(input, "countText", Make.Text("InputCount", input.gameObject));
 		Make.Set(layer, "inputBalloon", input);
 		return layer;
@@ -310,6 +314,8 @@ public static class DungeonScene
 		friend.nickname = nickname;
 		friend.personalColor = color;
 		friend.Achieves = new PlayerAchieves();
+		// The inspector's friendship: 1 or less is angry (no carrying, "おこっている"), and nothing raises it.
+		friend.Parameter.Friendship.Reset(5);
 		Make.Obj<UsingParts>("Using", friend.gameObject, false);
 		friend.gameObject.AddComponent<Speaker>().balloonLayer = layer;
 		friend.gameObject.AddComponent<DungeonLight>().radius = 1.5f;
