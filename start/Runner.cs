@@ -19,7 +19,7 @@ public static class Runner
 	/// <summary>Prints what else the screen shows (the dungeon's damage numbers) each frame; true when it printed.</summary>
 	public static Func<TextWriter, bool> Watch;
 	/// <summary>The game waits for input once this many frames pass with nothing printed and no scene loading.</summary>
-	public static int QuietFrames = 150, MaxFrames = 60 * 60;
+	public static int QuietFrames = 300, MaxFrames = 60 * 60;
 
 	/// <summary>A text is printed once it has kept its value this many frames, so a typed-out line prints whole.</summary>
 	public static int Settle = 6;
@@ -72,7 +72,7 @@ public static class Runner
 	{
 		for (int i = 0, quiet = 0; i < MaxFrames && quiet < QuietFrames && !Host.QuitRequested; i++)
 		{
-			quiet = Frame() || Host.PendingSceneOperations > 0 ? 0 : quiet + 1;
+			quiet = Frame() || Host.PendingSceneOperations > 0 || FriendsNavi.IsRunning ? 0 : quiet + 1;
 		}
 	}
 
