@@ -8,18 +8,6 @@ public class DungeonTests : Play
 	DungeonEngine.DungeonController Ctrl => DungeonEngine.ctrl;
 	PlayerChara Fennec => Ctrl.GetFenecChara();
 
-	/// <summary>Title, start (no save: a new Fennec-mode game), floor 0, and the opening talk read through.</summary>
-	string NewGame()
-	{
-		typeof(FriendsUtil).GetField("s_Rnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(7));
-		Random.InitState(7);
-		Boot();
-		var shown = Type("return", "300");
-		var events = (EventPlayer)Object.FindObjectOfType(typeof(EventPlayer));
-		for (int i = 0; i < 8 && events.IsPlaying; i++) shown += Type("return");
-		return shown;
-	}
-
 	[Fact]
 	public void New_game_builds_floor_0_with_the_friends_enemies_items_and_goal()
 	{

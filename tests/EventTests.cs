@@ -10,30 +10,13 @@ public class EventTests : Play
 	PlayerChara Fennec => Ctrl.GetFenecChara();
 	EventPlayer Events => (EventPlayer)Object.FindObjectOfType(typeof(EventPlayer));
 
-	/// <summary>Types return until the playing event ends, and returns what it printed.</summary>
-	string ReadThrough()
-	{
-		var shown = "";
-		for (int i = 0; i < 12 && Events && Events.IsPlaying; i++) shown += Type("return");
-		return shown;
-	}
-
-	/// <summary>Title, start (a new Fennec-mode game on a seeded floor 0), up to the opening's first line.</summary>
-	string NewGame()
-	{
-		typeof(FriendsUtil).GetField("s_Rnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(7));
-		Random.InitState(7);
-		Boot();
-		return Type("return", "300");
-	}
-
 	static Direction Step(System.Func<Direction, bool> fits) => new[] { Direction.UL, Direction.UR, Direction.DL, Direction.DR }.First(fits);
 	static string Key(Direction dir) => dir == Direction.UL ? "up+left" : dir == Direction.UR ? "up+right" : dir == Direction.DL ? "down+left" : "down+right";
 
 	[Fact]
 	public void Opening_then_the_boss_outro_clears_to_the_ending_and_its_staff_roll()
 	{
-		var shown = NewGame() + ReadThrough();
+		var shown = NewGame(false) + ReadThrough();
 		Assert.Contains("[Voice] ここが ちかの アナの 入り口なのだ！", shown);
 		Assert.Contains("[System] ゴールを 見つけて 下の階へ すすもう", shown);
 
@@ -87,7 +70,7 @@ public class EventTests : Play
 	[Fact]
 	public void If_Question_and_Skip_run_their_commands_in_a_playing_scene()
 	{
-		NewGame();
+		NewGame(false);
 		var cell = Step(d => Ctrl.IsFreeTile(Fennec.R + d.R(), Fennec.C + d.C()));
 		Events.InsertEvent(EventParser.ParseEvent(new[] {
 			"If\tFalse", "\tCall\tNEVER", "If\tAliveTwo", "\tCall\tBOTH",

@@ -10,15 +10,9 @@ public class ItemTrapTests : Play
 	PlayerChara Araisan => Ctrl.GetAraisanChara();
 
 	/// <summary>A new game on floor 0 with its opening read through and the enemies cleaned away.</summary>
-	void NewGame()
+	void NewGameWithoutEnemies()
 	{
-		typeof(FriendsUtil).GetField("s_Rnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(7));
-		Random.InitState(7);
-		Boot();
-		var shown = Type("return", "300");
-		var events = (EventPlayer)Object.FindObjectOfType(typeof(EventPlayer));
-		Assert.True(events != null, shown);
-		for (int i = 0; i < 8 && events.IsPlaying; i++) Type("return");
+		NewGame();
 		foreach (var e in Object.FindObjectsOfType<EnemyChara>()) Ctrl.RemoveObject(e);
 	}
 
@@ -87,7 +81,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Hand_checks_the_signboard_lamp_and_fire_stand_in_front()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		var sign = Block(BlockID.Billboard, r, c, "いち\nに");
 		var shown = Type("z", "return", "return");
@@ -106,7 +100,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Call_talks_to_the_partner_searches_cheers_and_sleeps()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		Assert.True(Ctrl.TryPut(Araisan, r, c, true));
 		Assert.Matches(@"\[Voice\] .+", Type("v", "return"));
@@ -124,7 +118,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Hand_lifts_and_sets_down_the_partner_gives_feeds_swaps_pockets_and_unbinds()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		var dir = Fennec.Dir;
 		Assert.True(Ctrl.TryPut(Araisan, r, c, true));
@@ -169,7 +163,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Use_eats_equips_unequips_and_throws_straight_and_parabolic()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		var sp = Fennec.Parameter.SP.Value;
 		Give(ItemID.Japariman);
@@ -207,7 +201,7 @@ public class ItemTrapTests : Play
 	[InlineData(ItemID.EmptyBomb, null)]
 	public void Use_opens_a_bottle_and_does_what_is_inside(ItemID id, string notice)
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		Front();
 		Give(id);
 		var (r, c) = (Fennec.R, Fennec.C);
@@ -220,7 +214,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Use_rubs_a_firework_which_counts_down_and_explodes()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		Front();
 		var hanabi = Give(ItemID.HanabiBomb);
 		Type("x");
@@ -231,7 +225,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Pocket_menu_opens_moves_sorts_swaps_helps_and_names_an_unknown_item()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		Front();
 		Give(ItemID.Japariman);
 		Give(ItemID.StoneBall, 3);
@@ -263,7 +257,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Foot_and_the_open_pocket_pick_up_put_exchange_throw_away_dig_and_wash()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		Lay(ItemID.Japariman, r, c);
 		Type(Key(Fennec.Dir));
@@ -310,7 +304,7 @@ public class ItemTrapTests : Play
 	[InlineData(TrapID.MineGoal, "ゴールを 見つけた！")]
 	public void Digging_finds_a_hidden_trap_which_fires_or_digs_out_what_is_buried(TrapID id, string notice)
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var badge = Give(ItemID.Jaguar);
 		Type("x");
 		var (r, c) = (Fennec.R, Fennec.C);
@@ -336,7 +330,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Foot_fires_or_breaks_a_found_trap_and_stepping_fires_an_event_tile()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		var (fr, fc) = (Fennec.R, Fennec.C);
 		var warp = Trap(TrapID.Warp, fr, fc);
@@ -358,7 +352,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Foot_on_the_goal_descends_with_the_partner_following()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		Assert.True(Ctrl.TryPut(Araisan, r, c, true));
 		Trap(TrapID.Goal, Fennec.R, Fennec.C);
@@ -372,7 +366,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void A_partner_left_above_joins_later()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Far();
 		Assert.True(Ctrl.TryPut(Araisan, r, c, true));
 		Araisan.Parameter.HP.Value = 0;
@@ -392,7 +386,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Help_tells_what_is_in_front()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		Assert.Contains("地形ボーナス", Type("d", "return", "return"));
 		var block = Block(BlockID.Rock, r, c);
@@ -416,7 +410,7 @@ public class ItemTrapTests : Play
 	[Fact]
 	public void Light_bottle_lamps_and_the_map_memory()
 	{
-		NewGame();
+		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		var (fr, fc) = Far();
 		Ctrl.SetEnvLight(0);

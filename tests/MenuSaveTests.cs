@@ -10,23 +10,6 @@ public class MenuSaveTests : Play
 	PlayerChara Fennec => Ctrl.GetFenecChara();
 	PlayerChara Araisan => Ctrl.GetAraisanChara();
 
-	/// <summary>Title, start (a new Fennec-mode game), floor 0, and the opening talk read through.</summary>
-	string NewGame()
-	{
-		typeof(FriendsUtil).GetField("s_Rnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(7));
-		Random.InitState(7);
-		Boot();
-		return Type("return", "300") + ReadThrough();
-	}
-
-	string ReadThrough()
-	{
-		var shown = "";
-		var events = (EventPlayer)Object.FindObjectOfType(typeof(EventPlayer));
-		for (int i = 0; i < 12 && events.IsPlaying; i++) shown += Type("return");
-		return shown;
-	}
-
 	/// <summary>An item put in the cell in front of Fennec, which she faces.</summary>
 	void PutInFront(ItemID id)
 	{

@@ -32,6 +32,29 @@ public abstract class Play : IDisposable
 		return Printed();
 	}
 
+	/// <summary>
+	/// Title, start (no save: a new Fennec-mode game) on a floor 0 that the seeded random makes the same
+	/// each time; with readThrough the opening talk is answered to its end. Returns what it printed.
+	/// </summary>
+	protected string NewGame(bool readThrough = true)
+	{
+		typeof(FriendsUtil).GetField("s_Rnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(7));
+		UnityEngine.Random.InitState(7);
+		Boot();
+		var shown = Type("return", "300");
+		return readThrough ? shown + ReadThrough() : shown;
+	}
+
+	/// <summary>Types return until the playing event ends, and returns what it printed.</summary>
+	protected string ReadThrough()
+	{
+		// Found anew each time: the event may change the floor, and the scene with it.
+		EventPlayer Events() => (EventPlayer)UnityEngine.Object.FindObjectOfType(typeof(EventPlayer));
+		var shown = "";
+		for (int i = 0; i < 12 && Events() && Events().IsPlaying; i++) shown += Type("return");
+		return shown;
+	}
+
 	/// <summary>Runs the typed lines and returns what they printed.</summary>
 	protected string Type(params string[] lines)
 	{
