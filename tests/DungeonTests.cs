@@ -80,9 +80,4 @@ public class DungeonTests : Play
 		Assert.Same(drop, Ctrl.GetLyingAt(drop.R, drop.C));
 	}
 
-	/// <summary>A way Fennec can walk: a free cell within her step.</summary>
-	Direction FreeDir() => new[] { Direction.UL, Direction.UR, Direction.DL, Direction.DR }.First(d =>
-		Ctrl.IsFreeTile(Fennec.R + d.R(), Fennec.C + d.C()) && Fennec.IsMovable(Ctrl.GetTile(Fennec.R + d.R(), Fennec.C + d.C()), Fennec.H));
-
-	static string Key(Direction dir) => dir == Direction.UL ? "up+left" : dir == Direction.UR ? "up+right" : dir == Direction.DL ? "down+left" : "down+right";
 }

@@ -11,7 +11,6 @@ public class EventTests : Play
 	EventPlayer Events => (EventPlayer)Object.FindObjectOfType(typeof(EventPlayer));
 
 	static Direction Step(System.Func<Direction, bool> fits) => new[] { Direction.UL, Direction.UR, Direction.DL, Direction.DR }.First(fits);
-	static string Key(Direction dir) => dir == Direction.UL ? "up+left" : dir == Direction.UR ? "up+right" : dir == Direction.DL ? "down+left" : "down+right";
 
 	[Fact]
 	public void Opening_then_the_boss_outro_clears_to_the_ending_and_its_staff_roll()

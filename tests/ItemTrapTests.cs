@@ -19,14 +19,11 @@ public class ItemTrapTests : Play
 	/// <summary>Turns Fennec (no turn) to a free cell and returns it.</summary>
 	(int r, int c) Front()
 	{
-		var dir = new[] { Direction.UL, Direction.UR, Direction.DL, Direction.DR }.First(d =>
-			Ctrl.IsFreeTile(Fennec.R + d.R(), Fennec.C + d.C()) && Ctrl.GetLyingAt(Fennec.R + d.R(), Fennec.C + d.C()) == null
-			&& Fennec.IsMovable(Ctrl.GetTile(Fennec.R + d.R(), Fennec.C + d.C()), Fennec.H));
+		var dir = FreeDir();
 		Type("a+" + Key(dir));
 		return (Fennec.R + dir.R(), Fennec.C + dir.C());
 	}
 
-	static string Key(Direction dir) => dir == Direction.UL ? "up+left" : dir == Direction.UR ? "up+right" : dir == Direction.DL ? "down+left" : "down+right";
 
 	Item Give(ItemID id, int enhance = 0)
 	{

@@ -13,16 +13,13 @@ public class MenuSaveTests : Play
 	/// <summary>An item put in the cell in front of Fennec, which she faces.</summary>
 	void PutInFront(ItemID id)
 	{
-		var dir = new[] { Direction.UL, Direction.UR, Direction.DL, Direction.DR }.First(d =>
-			Ctrl.IsFreeTile(Fennec.R + d.R(), Fennec.C + d.C()) && Ctrl.GetLyingAt(Fennec.R + d.R(), Fennec.C + d.C()) == null
-			&& Fennec.IsMovable(Ctrl.GetTile(Fennec.R + d.R(), Fennec.C + d.C()), Fennec.H));
+		var dir = FreeDir();
 		Assert.True(Ctrl.TryPut(ItemFactory.Instance.CreateObject(new Item { id = id }), Fennec.R + dir.R(), Fennec.C + dir.C()));
 		Type("a+" + Key(dir));
 	}
 
 	System.Collections.Generic.List<string> Pocket() => Enumerable.Range(0, Fennec.Pocket.Count).Select(i => Fennec.Pocket.ItemAt(i).DisplayName()).ToList();
 
-	static string Key(Direction dir) => dir == Direction.UL ? "up+left" : dir == Direction.UR ? "up+right" : dir == Direction.DL ? "down+left" : "down+right";
 
 	[Fact]
 	public void Hud_shows_hp_depth_the_pocket_and_the_bound_key_names()

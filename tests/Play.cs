@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -54,6 +55,19 @@ public abstract class Play : IDisposable
 		for (int i = 0; i < 12 && Events() && Events().IsPlaying; i++) shown += Type("return");
 		return shown;
 	}
+
+	/// <summary>A diagonal way Fennec can walk: a free cell within her step, with nothing lying on it.</summary>
+	protected static Direction FreeDir()
+	{
+		var ctrl = DungeonEngine.ctrl;
+		var fennec = ctrl.GetFenecChara();
+		return new[] { Direction.UL, Direction.UR, Direction.DL, Direction.DR }.First(d =>
+			ctrl.IsFreeTile(fennec.R + d.R(), fennec.C + d.C()) && ctrl.GetLyingAt(fennec.R + d.R(), fennec.C + d.C()) == null
+			&& fennec.IsMovable(ctrl.GetTile(fennec.R + d.R(), fennec.C + d.C()), fennec.H));
+	}
+
+	/// <summary>The typed keys of a diagonal direction.</summary>
+	protected static string Key(Direction dir) => dir == Direction.UL ? "up+left" : dir == Direction.UR ? "up+right" : dir == Direction.DL ? "down+left" : "down+right";
 
 	/// <summary>Runs the typed lines and returns what they printed.</summary>
 	protected string Type(params string[] lines)
