@@ -84,11 +84,12 @@ public partial class DungeonEngine
 
 		/// <summary>
 		/// Puts obj on the floor of an enterable cell. withClear first frees the cell obj held.
+		/// What a factory could not make is never put.
 		/// </summary>
 		public bool TryPut(QuarterObject obj, int r, int c, bool withClear = false)
 		{
 			var tile = GetTile(r, c);
-			if (tile == null || tile.height <= 0 || tile.height >= 32 || !CanPut(obj, r, c)) return false;
+			if (!obj || tile == null || tile.height <= 0 || tile.height >= 32 || !CanPut(obj, r, c)) return false;
 			if (withClear)
 			{
 				ClearOccupy(obj);

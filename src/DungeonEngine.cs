@@ -28,6 +28,7 @@ public partial class DungeonEngine : MonoBehaviour
 	[SerializeField] private StartCaller startCaller = default;
 
 	const int kThinkRetryMax = 10;
+	BalloonLayer balloons;
 
 	void Awake()
 	{
@@ -42,6 +43,11 @@ public partial class DungeonEngine : MonoBehaviour
 
 	void OnDestroy()
 	{
+		if (balloons)
+		{
+			balloons.UnregisterEar(fenec.Ear);
+			balloons.UnregisterEar(araisan.Ear);
+		}
 		// The next floor's engine may already have taken the slots.
 		if (ctrl == null || ctrl.engine != this) return;
 		ctrl = null;
@@ -109,6 +115,10 @@ public partial class DungeonEngine : MonoBehaviour
 		}
 		ctrl.charas.Add(fenec);
 		ctrl.charas.Add(araisan);
+		// The friends hear what is said in the scene's balloons.
+		balloons = BalloonLayer.Instance;
+		balloons.RegisterEar(fenec.Ear);
+		balloons.RegisterEar(araisan.Ear);
 
 		bool pop = !resume && level.option.pop;
 		ctrl.popper = new DungeonPopper(data, FriendsData.PopRecipe);

@@ -64,9 +64,9 @@ public class HudPocket : MonoBehaviour, ItemPocket.IListener {
 
     private void InitSlots() {
         if (slots == null) {
-            // Existing child slots are collected once; slot 0 is the template copied for new
-            // slots, so there must be at least one.
-            slots = new List<HudPocketSlot>(GetComponentsInChildren<HudPocketSlot>());
+            // Existing child slots, inactive ones too (a clone under a closed menu), are collected
+            // once; slot 0 is the template copied for new slots, so there must be at least one.
+            slots = new List<HudPocketSlot>(GetComponentsInChildren<HudPocketSlot>(true));
         }
         ResizeSlots();
         if (slots.Count > 0) {

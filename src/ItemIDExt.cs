@@ -57,6 +57,8 @@ public static class ItemIDExt
         case ItemID.Lycaon: return "リカオンバッジ";
         case ItemID.BloodBat: return "コウモリバッジ";
         case ItemID.White: return "白のバッジ";
+        case ItemID.KingNishiki: return "キングニシキバッジ";
+        case ItemID.QueenNishiki: return "クイーンニシキバッジ";
 
         case ItemID.Cellien: return "セルリアンバッジ";
         case ItemID.Stonellien: return "岩石バッジ";

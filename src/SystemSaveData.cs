@@ -30,14 +30,15 @@ public static class SystemSaveData
 	private static Body body;
 
 	/// <summary>
-	/// Runs after the first scene loads, so the window size is applied from the saved settings
-	/// before play begins.
+	/// Runs after the first scene loads, so the window size and the up direction are applied from
+	/// the saved settings before play begins.
 	/// </summary>
 	[RuntimeInitializeOnLoadMethod( RuntimeInitializeLoadType.AfterSceneLoad )]
 	private static void OnRuntimeMethodLoad()
 	{
 		Load();
 		FriendsApp.SetWindowSize( WindowRatio );
+		FriendsInput.config.UpDirection = (Direction)System.Enum.Parse( typeof(Direction), UpDirection, true );
 	}
 
 	/// <summary>

@@ -95,18 +95,38 @@ public class ItemTrapTests : Play
 	}
 
 	[Fact]
+	public void Hitting_a_sandstar_block_breaks_it_and_leaves_nothing_behind()
+	{
+		NewGameWithoutEnemies();
+		var (r, c) = Front();
+		var block = Block(BlockID.SandstarBlock, r, c);
+		for (int i = 0; i < 40 && block; i++) Type("z");
+		Assert.False(block);
+		Assert.Null(Ctrl.GetBlockAt(r, c));
+		Assert.Null(Ctrl.GetLyingAt(r, c));
+		var turn = FriendsData.Turn;
+		Type("a+c");
+		Assert.Equal(turn + 1, FriendsData.Turn);
+	}
+
+	[Fact]
 	public void Call_talks_to_the_partner_searches_cheers_and_sleeps()
 	{
 		NewGameWithoutEnemies();
 		var (r, c) = Front();
 		Assert.True(Ctrl.TryPut(Araisan, r, c, true));
-		Assert.Matches(@"\[Voice\] .+", Type("v", "return"));
+		// A talk and a call from afar are answered.
+		Assert.Matches(@"\[Name\] アライさん\s+\[Voice\] .+", Type("v", "return"));
+		Type("return");
 		var (fr, fc) = Far();
 		Assert.True(Ctrl.TryPut(Araisan, fr, fc, true));
-		Assert.Contains("[Voice] アライさーん、どこー？", Type("v", "return"));
+		Assert.Matches(@"\[Voice\] アライさーん、どこー？\s+\[Name\] アライさん\s+\[Voice\] .+", Type("v", "return"));
+		Type("return");
 		Assert.True(Ctrl.TryPut(Araisan, r, c, true));
 		Araisan.Parameter.HP.Value = 0;
-		Assert.Contains("[Voice] がんばってー、アライさん", Type("v", "return"));
+		// A cheer wakes her, and she thanks for it.
+		Assert.Matches(@"\[Voice\] がんばってー、アライさん[\s\S]*\[Voice\] おこしてくれて ありがとうなのだ！", Type("v", "return"));
+		Type("return");
 		Araisan.Parameter.HP.Value = 10;
 		Fennec.IsSleep = true;
 		Assert.Contains("すやすや", Type("v", "return"));
@@ -135,7 +155,7 @@ public class ItemTrapTests : Play
 		Assert.True(Ctrl.TryPut(Araisan, r, c, true));
 		var ball = Give(ItemID.StoneBall, 2);
 		Type("a+" + Key(dir));
-		Assert.Contains("[Voice] どういたしましてなのだ！", Type("s", "z", "return", "return"));
+		Assert.Contains("[Voice] ありがとうなのだ！", Type("s", "z", "return", "return"));
 		Assert.Contains(ball, Araisan.Pocket.FindAll(i => true));
 		Assert.True(Ctrl.TryPut(Araisan, r, c, true));
 		Araisan.Parameter.HP.Value = 0;
@@ -286,6 +306,18 @@ public class ItemTrapTests : Play
 		}
 		Assert.False(dirty.IsDirty);
 		Assert.Contains("[System] ジャパリまん を あらった", shown);
+	}
+
+	[Fact]
+	public void The_pocket_opens_again_with_an_item_underfoot_and_the_turn_goes_on()
+	{
+		NewGameWithoutEnemies();
+		Give(ItemID.StoneBall, 3);
+		Type("s", "c", "s", "s");
+		Assert.True(DungeonEngine.ui.IsItemMenuExpanded());
+		var turn = FriendsData.Turn;
+		Type("s", "a+c");
+		Assert.Equal(turn + 1, FriendsData.Turn);
 	}
 
 	[Theory]

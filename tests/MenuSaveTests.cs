@@ -36,6 +36,22 @@ public class MenuSaveTests : Play
 	}
 
 	[Fact]
+	public void A_saved_up_direction_turns_the_arrows_after_a_restart()
+	{
+		Boot();
+		SystemSaveData.UpDirection = "DL";
+		SystemSaveData.Save();
+		// A restart: the key config starts again from the first direction.
+		typeof(FriendsInputConfigure).GetProperty("UpDirection").SetValue(FriendsInput.config, Direction.UL);
+		Host.Reset();
+		NewGame();
+		Type("a+right");
+		Assert.Equal(Direction.UR, Fennec.Dir);
+		Type("a+left");
+		Assert.Equal(Direction.DL, Fennec.Dir);
+	}
+
+	[Fact]
 	public void Notices_and_system_messages_show_in_the_system_balloon()
 	{
 		Assert.Contains("[System] ゴールを 見つけて 下の階へ すすもう", NewGame());
