@@ -21,6 +21,11 @@ public class EditorToolTests : IDisposable
 		System.Environment.SetEnvironmentVariable("FRIENDS_RESOURCES", root + "/Assets/Resources");
 		System.Environment.SetEnvironmentVariable("FRIENDS_DATA_PATH", root + "/data");
 		Directory.SetCurrentDirectory(root);
+		Open();
+	}
+
+	static void Open()
+	{
 		Host.Reset();
 		Inspector.RegisterEditorScene();
 		Host.Boot("EditorScene");
@@ -77,6 +82,32 @@ public class EditorToolTests : IDisposable
 		FriendsData.ChangeLevel(0);
 		Assert.False(FriendsData.IsRandomGeneratedLevel);
 		Assert.Equal(JsonUtility.ToJson(field), JsonUtility.ToJson(FriendsData.CurrentField));
+	}
+
+	[Fact]
+	public void EditorFieldDrawsTilesAndObjectsByTheirPathsAndLoadsThemBack()
+	{
+		Typed("EditorField.rows = 3", "EditorField.columns = 4");
+		Host.Frame();
+		Typed("EditorField/tiles/tile_0_0.EditorFieldTile.height = 32", "EditorField/tiles/tile_2_3.EditorFieldTile.height = 2",
+			"EditorField/tiles/tile_2_3.EditorFieldTile.type = Rocky",
+			"create EditorField/traps/Goal EditorFieldTrap", "EditorField/traps/Goal.EditorFieldTrap.trap.id = Goal",
+			"EditorField/traps/Goal.QuarterObject.posQ = {\"x\":2,\"y\":1,\"z\":1}",
+			"create EditorField/items/Bun EditorFieldItem", "EditorField/items/Bun.EditorFieldItem.item.id = Japariman",
+			"EditorField/items/Bun.QuarterObject.posQ = {\"x\":1,\"y\":2,\"z\":1}",
+			"create EditorField/charas/Ghost EditorFieldEnemy", "EditorField/charas/Ghost.EditorFieldEnemy.id.family = Ghost",
+			"EditorField/charas/Ghost.EditorFieldEnemy.dir = UR", "EditorField/charas/Ghost.QuarterObject.posQ = {\"x\":2,\"y\":3,\"z\":2}",
+			"EditorField.fieldName = room", "EditorField.Save Field");
+
+		Open();
+		Typed("EditorField.fieldName = room", "EditorField.Load Field", "EditorField.fieldName = again", "EditorField.Save Field");
+		var field = FieldFile.Load("again");
+		Assert.Equal(File.ReadAllText("Assets/Resources/fields/room.json"), File.ReadAllText("Assets/Resources/fields/again.json"));
+		Assert.Equal(new[] { 32, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 2 }, field.heights);
+		Assert.Equal(TileType.Rocky, field.types[11]);
+		Assert.Equal((TrapID.Goal, new Vector3(2, 1, 1)), (field.traps[0].data.id, field.traps[0].posQ));
+		Assert.Equal((ItemID.Japariman, new Vector3(1, 2, 1)), (field.items[0].data.id, field.items[0].posQ));
+		Assert.Equal((EnemyFamily.Ghost, Direction.UR, new Vector3(2, 3, 2)), (field.enemys[0].id.family, field.enemys[0].direction, field.enemys[0].posQ));
 	}
 
 	[Fact]
