@@ -180,10 +180,10 @@ public class CharaCamera : MonoBehaviour
             v = Mathf.MoveTowards(v, 1, FriendsUtil.Dt(10));
             cam.orthographicSize = Mathf.Lerp(sw, ew, v);
 
-            // Sets the transform directly; posf keeps its old value until a new pan starts from
-            // it.
+            // Sets the transform and posf together, so a new pan starts from here.
             var pos = Vector3.Lerp(spos, epos, v);
             transform.position = pos;
+            posf = pos;
 
             yield return null;
         }
