@@ -56,7 +56,7 @@ public class DamageText : MonoBehaviour
         }
 
         gameObject.SetActive(false);
-        isHidable = false;
+        isHidable = true;
     }
 
     private void SetText(string message, Type type, bool bulk)
