@@ -54,7 +54,7 @@ public class DamageText2 : MonoBehaviour
         }
 
         gameObject.SetActive(false);
-        isHidable = false;
+        isHidable = true;
     }
 
     private void SetText(List<Sprite> sprites, Type type, bool bulk)
