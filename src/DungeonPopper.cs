@@ -464,7 +464,7 @@ public class DungeonPopper
 				var trapData = new TrapData()
 				{
 					data = new Trap() { id = TrapID.Warp, found = true },
-					posQ = new Vector3(next.Item1, next.Item2, DungeonEngine.ctrl.GetHeight(r, c)),
+					posQ = new Vector3(next.Item1, next.Item2, DungeonEngine.ctrl.GetHeight(next.Item1, next.Item2)),
 				};
 				PutTrap(trapData);
 			}
