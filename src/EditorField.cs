@@ -242,6 +242,16 @@ public class EditorField : MonoBehaviour
         tiles = null;
     }
 
+    private void RemoveChildren(GameObject root)
+    {
+        if (root == null) {
+            return;
+        }
+        foreach (Transform child in root.transform) {
+            Destroy(child.gameObject);
+        }
+    }
+
 
     /// <summary>
     /// Later rows move up by count, so their stored r values are lowered by the same amount to stay
@@ -324,23 +334,25 @@ public class EditorField : MonoBehaviour
 
     [ContextMenu("Reverse RowCol")]
     private void ReverseRowCol() {
-        for (int r = 0; r < tiles.Count; r++) {
-            for (int c = r - 1; c >= 0; c--) {
-                EditorFieldTile rc = tiles[r][c];
-                EditorFieldTile cr = tiles[c][r];
-
-                int tmp = rc.r;
-                rc.r = cr.r;
-                cr.r = tmp;
-
-                tmp = rc.c;
-                rc.c = cr.c;
-                cr.c = tmp;
-
-                tiles[r][c] = cr;
-                tiles[c][r] = rc;
+        int oldRows = tiles.Count;
+        int oldColumns = tiles[0].Count;
+        List<List<EditorFieldTile>> reversed = new List<List<EditorFieldTile>>(oldColumns);
+        for (int c = 0; c < oldColumns; c++) {
+            List<EditorFieldTile> tl = new List<EditorFieldTile>(oldRows);
+            for (int r = 0; r < oldRows; r++) {
+                EditorFieldTile t = tiles[r][c];
+                t.r = c;
+                t.c = r;
+                tl.Add(t);
             }
+            reversed.Add(tl);
         }
+        tiles = reversed;
+
+        rows = oldColumns;
+        columns = oldRows;
+        rowsDetect.Update(rows);
+        columnsDetect.Update(columns);
 
         SortTiles();
     }
@@ -357,6 +369,10 @@ public class EditorField : MonoBehaviour
         }
 
         RemoveAll();
+        RemoveChildren(trapRoot);
+        RemoveChildren(blockRoot);
+        RemoveChildren(itemRoot);
+        RemoveChildren(charaRoot);
 
         columns = data.columns;
         // The row count is derived from the flat array, e.g. 64 types with 8 columns gives 8 rows.

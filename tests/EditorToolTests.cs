@@ -100,7 +100,10 @@ public class EditorToolTests : IDisposable
 			"EditorField.fieldName = room", "EditorField.Save Field");
 
 		Open();
-		Typed("EditorField.fieldName = room", "EditorField.Load Field", "EditorField.fieldName = again", "EditorField.Save Field");
+		// A second load replaces what the first one made.
+		Typed("EditorField.fieldName = room", "EditorField.Load Field", "EditorField.Load Field");
+		Host.Frame();
+		Typed("EditorField.fieldName = again", "EditorField.Save Field");
 		var field = FieldFile.Load("again");
 		Assert.Equal(File.ReadAllText("Assets/Resources/fields/room.json"), File.ReadAllText("Assets/Resources/fields/again.json"));
 		Assert.Equal(new[] { 32, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 2 }, field.heights);
@@ -108,6 +111,12 @@ public class EditorToolTests : IDisposable
 		Assert.Equal((TrapID.Goal, new Vector3(2, 1, 1)), (field.traps[0].data.id, field.traps[0].posQ));
 		Assert.Equal((ItemID.Japariman, new Vector3(1, 2, 1)), (field.items[0].data.id, field.items[0].posQ));
 		Assert.Equal((EnemyFamily.Ghost, Direction.UR, new Vector3(2, 3, 2)), (field.enemys[0].id.family, field.enemys[0].direction, field.enemys[0].posQ));
+
+		// Rows and columns swap: the 3 x 4 grid becomes 4 x 3.
+		Typed("EditorField.Reverse RowCol", "EditorField.fieldName = turned", "EditorField.Save Field");
+		field = FieldFile.Load("turned");
+		Assert.Equal(3, field.columns);
+		Assert.Equal(new[] { 32, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 2 }, field.heights);
 	}
 
 	[Fact]
