@@ -46,6 +46,7 @@ public class EffectFactory : SingletonMonoBehaviour<EffectFactory>
 			UnityEngine.Object.Destroy(effectObject.gameObject);
 		}
 		StopAllCoroutines();
+		busyCount = 0;
 	}
 
 	public IEnumerator ExplosionEffect(Vector3 centerQ, float radius, Action<ThinkingChara> damageAction)
