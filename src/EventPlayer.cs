@@ -125,8 +125,8 @@ public class EventPlayer : MonoBehaviour
 			// next.
 			step++;
 		}
-		// Advanced before cleanup, so a scene that has ended never plays again even when skipped
-		// part way.
+		// Advanced before cleanup, so a scene that has ended never plays again; Skip advances it
+		// too.
 		cursorIndex++;
 		EndEvent();
 	}
@@ -342,6 +342,7 @@ public class EventPlayer : MonoBehaviour
 		// its after-skip state.
 		ExecSyncEvents(skipEvent.cmdLine, 2);
 		
+		cursorIndex++;
 		EndEvent();
 		return true;
 	}
