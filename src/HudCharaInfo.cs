@@ -92,8 +92,9 @@ public class HudCharaInfo : MonoBehaviour
         {
             image.color = new Color(1f, 1f, 1f, 0.125f);
 		}
-        // Label shown while the character is far away; HideStatus also leaves any earlier status
-        // list rotating.
+        // Label shown while the character is far away; HideStatus also stops any earlier status
+        // list from rotating.
+        statusList = null;
         Set(status, "まいご");
         Set(hpValueText, "??");
         Set(hpMaxText, "??");
