@@ -24,6 +24,7 @@ public class HudPocketSlot : MonoBehaviour
     /// </summary>
     ColorSet popColorSet;
     Coroutine crtAnimation;
+    bool iconClearPending;
     [SerializeField] int normalSize = 16;
     [SerializeField] int popSize = 20;
 
@@ -111,6 +112,7 @@ public class HudPocketSlot : MonoBehaviour
             StopCoroutine(crtAnimation);
             crtAnimation = null;
         }
+        iconClearPending = false;
 
         // Coroutines cannot start on an inactive object, so hidden slots change instantly.
         if (animated && gameObject.activeInHierarchy)
@@ -135,6 +137,7 @@ public class HudPocketSlot : MonoBehaviour
     {
         // 設定
         bool enabled = item_icon != null;
+        iconClearPending = !enabled;
         // A new icon shows before the bounce; a cleared icon is removed only after it, so the
         // empty slot still bounces.
         if (enabled)
@@ -149,6 +152,7 @@ public class HudPocketSlot : MonoBehaviour
         // 無効の場合、アニメーションが終わった時点で消す
         if (!enabled)
         {
+            iconClearPending = false;
             icon.sprite = null;
             icon.enabled = false;
         }
@@ -182,6 +186,12 @@ public class HudPocketSlot : MonoBehaviour
         {
             StopCoroutine(crtAnimation);
             crtAnimation = null;
+        }
+        if (iconClearPending)
+        {
+            iconClearPending = false;
+            icon.sprite = null;
+            icon.enabled = false;
         }
 
         if (pop)
