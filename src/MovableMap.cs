@@ -157,7 +157,7 @@ public class MovableMap
         var m = 0;
         foreach (var skill in map)
         {
-            if (skill != null && skill != MoveSkill.never)
+            if (skill != null && (skill.Value & MoveSkill.never) == 0)
             {
                 m ++;
                 if (skill == MoveSkill.walk)
