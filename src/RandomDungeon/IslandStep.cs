@@ -140,9 +140,8 @@ namespace RandomDungeon
             if (center == null)
             {
                 if (!force) { return; }
-                // This assumes connectPoints exists; a forced area with no connect points would
-                // throw here.
-                center = area.connectPoints[0].Item1;
+                // Falls back to the first connect point, or the area's first tile when it has none.
+                center = area.connectPoints != null ? area.connectPoints[0].Item1 : area.pos[0];
             }
             var index = center.Value;
             checks.Clear();
@@ -182,7 +181,7 @@ namespace RandomDungeon
             queue.Clear();
             // A breadth-first search from the land edges, so the last suitable tile found is the
             // one farthest from shore.
-            foreach (var (index, dir) in area.connectPoints)
+            foreach (var (index, dir) in area.connectPoints ?? new List<(int, Direction)> { (area.pos[0], Direction.DL) })
             {
                 queue.Enqueue(index);
                 checks.Add(index);
@@ -198,8 +197,8 @@ namespace RandomDungeon
                 {
                     result = index1;
                 }
-                // Stops once every tile of the area has been reached.
-                if (checks.Count == area.pos.Count) { break; }
+                // Stops expanding once every tile of the area has been reached.
+                if (checks.Count == area.pos.Count) { continue; }
                 var dir = Direction.DL;
                 for (int i = 0; i < 4; ++i)
                 {
