@@ -35,8 +35,7 @@ namespace RandomDungeon
                     for (int subC = 0; subC < subData.columns; subC++)
                     {
                         var mc = subC + offsetC;
-                        // The column is checked with ValidR, the row check.
-                        if (data.ValidR(mc))
+                        if (data.ValidC(mc))
                         {
                             // Types are always overwritten from the sub map, whatever the merge
                             // type.
