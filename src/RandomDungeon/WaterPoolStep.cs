@@ -16,8 +16,8 @@ public class WaterPoolStep : IRandomDungeonStep
 
 	public WaterPoolStep(StartPosition? position=null)
 	{
-		// The constructor argument is never read, so every instance starts from the lowest room.
-		this.position = StartPosition.LowestRoom ;
+		// When no argument is given, the flood starts from the lowest room.
+		this.position = position ?? StartPosition.LowestRoom ;
 	}
 
 	/// <summary>
