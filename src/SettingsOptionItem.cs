@@ -1,3 +1,4 @@
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 
@@ -53,7 +54,7 @@ public class SettingsOptionItem : SelectableItem
     public void SelectOptionByValue(float value)
     {
         // 313とかで発生する誤差対策でFormat化
-        SelectOptionByValue(value.ToString("F1"));
+        SelectOptionByValue(value.ToString("F1", CultureInfo.InvariantCulture));
     }
 
     /// <summary>
@@ -88,7 +89,7 @@ public class SettingsOptionItem : SelectableItem
 
     public float GetSelectedFloat()
     {
-        return float.Parse(GetSelectedString());
+        return float.Parse(GetSelectedString(), CultureInfo.InvariantCulture);
     }
 
     public bool GetSelectedBool()

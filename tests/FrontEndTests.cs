@@ -30,6 +30,9 @@ public class FrontEndTests : Play
 	[Fact]
 	public void Option_steps_a_value_and_saves_it()
 	{
+		// On a system that writes decimals with a comma, the volume steps the same.
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 		Boot();
 		Assert.Contains("> BGM | 10", Type("down", "return"));
 		Assert.Contains("> BGM | 9", Type("left"));
@@ -38,6 +41,7 @@ public class FrontEndTests : Play
 		var bgm = ((SoundPlayer)Object.FindObjectOfType(typeof(SoundPlayer))).GetComponentInChildren<SoundChannelBGM>();
 		Assert.Equal(0.9f * 0.8f, bgm.Volume, 3);
 		Assert.Contains("> せってい", Type("escape"));
+		System.Globalization.CultureInfo.CurrentCulture = culture;
 	}
 
 	[Fact]
