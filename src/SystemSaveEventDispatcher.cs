@@ -28,7 +28,7 @@ class SystemSaveEventDispatcher : SingletonBehaviour<SystemSaveEventDispatcher>
 	{
 		// Removes entries whose target has been collected, or whose target is a destroyed Unity
 		// object that compares equal to null.
-		listeners.RemoveAll( m => { ISystemSaveDataListener l; return !m.TryGetTarget( out l ) || l == null; } );
+		listeners.RemoveAll( m => { ISystemSaveDataListener l; return !m.TryGetTarget( out l ) || l == null || ( l is UnityEngine.Object && (UnityEngine.Object)l == null ); } );
 	}
 
 	public void DispatchChanged( string name )
@@ -39,7 +39,7 @@ class SystemSaveEventDispatcher : SingletonBehaviour<SystemSaveEventDispatcher>
 		foreach( var m in listeners )
 		{
 			ISystemSaveDataListener l;
-			if( m.TryGetTarget( out l ) && l != null )
+			if( m.TryGetTarget( out l ) && l != null && !( l is UnityEngine.Object && (UnityEngine.Object)l == null ) )
 			{
 				l.OnChanged( name );
 			}
