@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The dungeon run's first jobs (J11-J14, J16, J17), one short test a job, from a new game.</summary>
+/// <summary>The dungeon run's first jobs, one short test a job, from a new game.</summary>
 public class DungeonTests : Play
 {
 	DungeonEngine.DungeonController Ctrl => DungeonEngine.ctrl;

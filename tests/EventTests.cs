@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Scripted events (J25): the story's events as they play, and EventParser's rules on small scripts.</summary>
+/// <summary>Scripted events: the story's events as they play, and EventParser's rules on small scripts.</summary>
 public class EventTests : Play
 {
 	DungeonEngine.DungeonController Ctrl => DungeonEngine.ctrl;

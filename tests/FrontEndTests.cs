@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The front end's jobs (J1-J10 and the game-over scene), one short test a job.</summary>
+/// <summary>The front end's jobs and the game-over scene, one short test a job.</summary>
 public class FrontEndTests : Play
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Items, the pocket menu, traps, the goal, the partner, help and light (J15, J18-J22, J31), one short test a job.</summary>
+/// <summary>Items, the pocket menu, traps, the goal, the partner, help and light, one short test a job.</summary>
 public class ItemTrapTests : Play
 {
 	DungeonEngine.DungeonController Ctrl => DungeonEngine.ctrl;

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The dungeon's menus, messages, endings and saves (J5, J23, J24, J26-J30), one short test a job.</summary>
+/// <summary>The dungeon's menus, messages, endings and saves, one short test a job.</summary>
 public class MenuSaveTests : Play
 {
 	DungeonEngine.DungeonController Ctrl => DungeonEngine.ctrl;
