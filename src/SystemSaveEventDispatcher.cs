@@ -39,7 +39,7 @@ class SystemSaveEventDispatcher : SingletonBehaviour<SystemSaveEventDispatcher>
 		foreach( var m in listeners )
 		{
 			ISystemSaveDataListener l;
-			if( m.TryGetTarget( out l ) && l != null && !( l is UnityEngine.Object && (UnityEngine.Object)l == null ) )
+			if( m.TryGetTarget( out l ) && l != null )
 			{
 				l.OnChanged( name );
 			}
