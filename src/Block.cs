@@ -86,6 +86,8 @@ public class BlockObject : QuarterObject
                 }
                 break;
             case BlockID.SandstarBlock:
+            case BlockID.LowerBlock:
+            case BlockID.LowestBlock:
                 var s = GetComponent<SandstarBlock>();
                 if (s != null)
                 {

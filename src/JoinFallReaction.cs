@@ -26,9 +26,9 @@ public class JoinFallReaction : SingletonBehaviour<JoinFallReaction>, IReactionC
 
 	public IEnumerator Fire(ThinkingChara actor, ActionContext context)
 	{
-		// Only players can join. Any other actor gets a null coroutine.
+		// Only players can join, beside their partner. Any other actor gets a null coroutine.
 		if( actor is PlayerChara ) {
-			return Fire( actor as PlayerChara, null );
+			return Fire( actor as PlayerChara, DungeonEngine.ctrl.GetPartnerChara( actor as PlayerChara ) );
 		}
 		else {
 			return null;

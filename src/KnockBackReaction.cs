@@ -26,12 +26,12 @@ public class KnockBackReaction : SingletonBehaviour<KnockBackReaction>, IReactio
 	}
 
 	/// <summary>
-	/// The context overload passes a null trigger, and the three-argument Fire calls trigger.Busy()
-	/// at once, so this entry needs a trigger supplied elsewhere.
+	/// The context overload passes a trigger with no attacker, which the three-argument Fire holds
+	/// busy and a bounce reads as bouncing into nothing.
 	/// </summary>
 	public IEnumerator Fire(ThinkingChara actor, ActionContext context)
 	{
-		return Fire( actor, null, context.dir );
+		return Fire( actor, new Damage(), context.dir );
 	}
 
 	public IEnumerator Fire(ThinkingChara actor, Damage trigger, Direction dir)

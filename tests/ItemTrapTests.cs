@@ -95,10 +95,15 @@ public class ItemTrapTests : Play
 	}
 
 	[Fact]
-	public void Hitting_a_sandstar_block_breaks_it_and_leaves_nothing_behind()
+	public void Hitting_a_sandstar_block_breaks_it_and_leaves_nothing_behind_and_a_lowered_one_gives_fear()
 	{
 		NewGameWithoutEnemies();
 		var (r, c) = Front();
+		var fear = Fennec.FearMind;
+		var lowest = Block(BlockID.LowestBlock, r, c);
+		Type("a+c");
+		Assert.Equal(fear + 20, Fennec.FearMind);
+		Ctrl.RemoveObject(lowest);
 		var block = Block(BlockID.SandstarBlock, r, c);
 		for (int i = 0; i < 40 && block; i++) Type("z");
 		Assert.False(block);
